@@ -283,7 +283,7 @@ namespace rpgcomp
                            // The lunge animation is rewound so that IsFinished ends the lunge
                            // after one full play.
                            mAnimations[3].Reset();
-                           mAnimations[3].Playback = Animation.PlaybackType.Forward;
+                           mAnimations[3].Playback = Animation.PlaybackType.Forwards;
                         }
                         break;
                     case 4:

@@ -1,5 +1,4 @@
 using System.Drawing;
-using Jalromex.Particles;
 using Jalromex.Entities;
 using Jalromex.Animationery;
 

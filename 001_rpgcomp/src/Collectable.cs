@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Jalromex.Animationery;
 using Jalromex.Entities;
-using Jalromex.Particles;
 using System.Drawing;
 
 namespace rpgcomp
@@ -49,13 +48,13 @@ namespace rpgcomp
             mValue = value;
             X = position.X;
             Y = position.Y;
-            // Value 5 uses the gold-5 art, value 10 the gold-20 art, any other value gold-1.
+            // Value 5 uses the gold-5 art, value 20 the gold-20 art, any other value gold-1.
             switch (value)
             {
                 case 5:
                     mAnim = 1;
                     break;
-                case 10:
+                case 20:
                     mAnim = 2;
                     break;
                 default:

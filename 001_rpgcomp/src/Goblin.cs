@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using Jalromex.Entities;
 using Jalromex.Animationery;
-using Jalromex.Particles;
-using Jalromex.Maths;
 using SdlDotNet.Core;
 
 namespace rpgcomp
@@ -239,10 +237,10 @@ namespace rpgcomp
                         if (mStateTimer < 0)
                         {
                             mState = 3;
-                            // Strike animation restarts as one-shot so IsFinished can end the
+                            // The strike animation restarts; it does not loop, so IsFinished can end the
                             // attack.
                             mAnimations[3].Reset();
-                            mAnimations[3].Playback = Animation.PlaybackType.OneShot;
+                            mAnimations[3].Playback = Animation.PlaybackType.Forwards;
                         }
                         break;
 
@@ -256,7 +254,7 @@ namespace rpgcomp
                         Rectangle loc = mAnimations[mAnim].GetCurrentFrame().rects[0];
                         if (FacingRight)
                         {
-                            loc.X -= loc.Left;
+                            loc.X = -loc.Left;
                             loc.X -= loc.Width;
                         }
                         loc.X += X;

@@ -1,7 +1,6 @@
 using Jalromex.Animationery;
 using System.Drawing;
 using Jalromex.Entities;
-using Jalromex.Particles;
 
 namespace rpgcomp
 {

@@ -250,16 +250,16 @@ namespace rpgcomp
                             // All four strike animations are rewound together, because the wind-up
                             // hands off to 6/7 and those have to start from frame 0.
                             mAnimations[4].Reset();
-                            mAnimations[4].Playback = Animation.PlaybackType.Forward;
+                            mAnimations[4].Playback = Animation.PlaybackType.Forwards;
 
                             mAnimations[5].Reset();
-                            mAnimations[5].Playback = Animation.PlaybackType.Forward;
+                            mAnimations[5].Playback = Animation.PlaybackType.Forwards;
 
                             mAnimations[6].Reset();
-                            mAnimations[6].Playback = Animation.PlaybackType.Forward;
+                            mAnimations[6].Playback = Animation.PlaybackType.Forwards;
 
                             mAnimations[7].Reset();
-                            mAnimations[7].Playback = Animation.PlaybackType.Forward;
+                            mAnimations[7].Playback = Animation.PlaybackType.Forwards;
                         }
                     }
                     else
@@ -567,7 +567,7 @@ namespace rpgcomp
             mAnim = 8;
 
             mAnimations[mAnim].Reset();
-            mAnimations[mAnim].Playback = Animation.PlaybackType.Forward;
+            mAnimations[mAnim].Playback = Animation.PlaybackType.Forwards;
 
             Program.Instance.PlaySound(8);
         }

@@ -6,7 +6,6 @@ using Jalromex.Entities;
 using Jalromex.Editors;
 using Jalromex.Input;
 using Jalromex.UI;
-using Jalromex.Graphics;
 using Jalromex.World;
 using SdlDotNet;
 using SdlDotNet.Core;
@@ -134,12 +133,12 @@ namespace rpgcomp
         {
             try
             {
-                Program.SetupDataPath("Resources/fonts/debugfont.fnt");
+                Program.SetupDataPath("resources/fonts/debugfont.fnt");
 
-                mDebugFont = new BitmapFont("Resources/fonts/debugfont.fnt");
+                mDebugFont = new BitmapFont("resources/fonts/debugfont.fnt");
                 Jalromex.Debugging.DebugText.Init(mDebugFont);
 
-                mHitNumbersFont = new BitmapFont("Resources/fonts/debugfont.fnt");
+                mHitNumbersFont = new BitmapFont("resources/fonts/debugfont.fnt");
             }
             catch (System.Exception e)
             {
@@ -338,7 +337,7 @@ namespace rpgcomp
         private void CreateTileSet()
         {
             mTileSet = new TileSet();
-            mTileSet.CreateFromTexture("Resources/bitmaps/gfx.png", 24, 24);
+            mTileSet.CreateFromTexture("resources/bitmaps/gfx.png", 24, 24);
             mTileSet.GetTileData(1).mSolid = LevelTile.SolidEdges.All;
         }
         #endregion

@@ -1,6 +1,5 @@
 using System;
 using Jalromex.World;
-using Jalromex.Maths;
 
 namespace rpgcomp
 {
@@ -27,12 +26,12 @@ namespace rpgcomp
                     level.Grid.Layer(0).TileSet.GetTileData(5));
                 // Makes the lower edge of the stair tile solid so it can only be entered from the
                 // sides or above.
-                level.Grid.Layer(0).GetTile(1, 2).mSolid |= LevelTile.SolidEdges.YLower;
+                level.Grid.Layer(0).GetTile(1, 2).mSolid |= LevelTile.SolidEdges.Bottom;
             }
             // Down stairs go in the second-to-last column, e.g. column 8 for a 10-wide layer.
             level.Grid.Layer(0).GetTile(level.Grid.Layer(0).Width - 2, 2).Set(
                 level.Grid.Layer(0).TileSet.GetTileData(6));
-            level.Grid.Layer(0).GetTile(level.Grid.Layer(0).Width - 2, 2).mSolid |= LevelTile.SolidEdges.YLower;
+            level.Grid.Layer(0).GetTile(level.Grid.Layer(0).Width - 2, 2).mSolid |= LevelTile.SolidEdges.Bottom;
         }
 
         public bool CheckDown()

@@ -3,7 +3,6 @@ using Tao.OpenGl;
 using SdlDotNet.Core;
 using SdlDotNet.Graphics;
 using SdlDotNet.Graphics.Primitives;
-using SdlDotNet.Graphics.Sprites;
 using SdlDotNet.Input;
 using SdlDotNet.OpenGl;
 

@@ -227,14 +227,14 @@ namespace Jalromex.Editors
 			mFont = new Jalromex.Drawing.BitmapFont("resources/fonts/debugfont.fnt");
 			mUI = new UI.UI(new Rectangle(0, 0, 800, 600), mFont);
 
-			mTooltipBox = new GraphicBox("Resources/bitmaps/ui/raisedbox.png", 3);
+			mTooltipBox = new GraphicBox("resources/bitmaps/ui/raisedbox.png", 3);
 			mUI.SetBaseWindowImage(mTooltipBox);
 
 			GraphicBox pressedTooltipBox = new GraphicBox("resources/bitmaps/ui/pressedbox.png", 3);
 			mUI.SetBaseButtonImage(mTooltipBox);
 			mUI.SetBaseButtonPressedImage(pressedTooltipBox);
 
-			mDragBox = new GraphicBox("Resources/bitmaps/ui/lineborder.png", 2);
+			mDragBox = new GraphicBox("resources/bitmaps/ui/lineborder.png", 2);
 
 			mDrawLayer.SetSize(1, 1);
 
@@ -1080,22 +1080,22 @@ namespace Jalromex.Editors
 			switch (button)
 			{
 				case ButtonID.LoadMap:
-					path = "Resources/levels";
+					path = "resources/levels";
 					mask = "*.xml";
 					CreateFileDialog(path, mask, MapEditorFileDialogOperations.LoadMap);
 					break;
 				case ButtonID.SaveMap:
-					path = "Resources/levels";
+					path = "resources/levels";
 					mask = "*.xml";
 					CreateFileDialog(path, mask, MapEditorFileDialogOperations.SaveMap);
 					break;
 				case ButtonID.LoadTileset:
-					path = "Resources/bitmaps/tilesets";
+					path = "resources/bitmaps/tilesets";
 					mask = "*.tileset";
 					CreateFileDialog(path, mask, MapEditorFileDialogOperations.LoadTileSet);
 					break;
 				case ButtonID.TilesetBitmap:
-					path = "Resources/bitmaps/tilesets";
+					path = "resources/bitmaps/tilesets";
 					mask = "*.*";
 					CreateFileDialog(path, mask, MapEditorFileDialogOperations.NewTileSet);
 					break;
@@ -1130,7 +1130,7 @@ namespace Jalromex.Editors
 					mUI.AddWindow(lp);
 					break;
 				case ButtonID.SaveTileset:
-					path = "Resources/levels";
+					path = "resources/levels";
 					mask = "*.tileset";
 					CreateFileDialog(path, mask, MapEditorFileDialogOperations.SaveTileSet);
 					break;

@@ -56,8 +56,8 @@ namespace Jalromex.Editors
                     this,
                     null,
                     MessageType.User,
-                    (int)JalromexUIMessages.CameraState,
-                    (int)CameraInteraction.Released,
+                    (int)MapEditor.MapEditorMessages.MapContact,
+                    (int)MapEditor.MapContactMessages.Released,
                     null
                     );
                 }
@@ -68,8 +68,8 @@ namespace Jalromex.Editors
                         this,
                         null,
                         MessageType.User,
-                        (int)JalromexUIMessages.CameraState,
-                        (int)CameraInteraction.Grabbed,
+                        (int)MapEditor.MapEditorMessages.MapContact,
+                        (int)MapEditor.MapContactMessages.Held,
                         null
                     );
                     return true;
@@ -92,8 +92,8 @@ namespace Jalromex.Editors
                             this,
                             null,
                             MessageType.User,
-                            (int)JalromexUIMessages.CameraState,
-                            (int)CameraInteraction.Grabbing,
+                            (int)MapEditor.MapEditorMessages.MapContact,
+                            (int)MapEditor.MapContactMessages.Pressed,
                             null
                         );
                         handled = true;
@@ -105,8 +105,8 @@ namespace Jalromex.Editors
                             this,
                             null,
                             MessageType.User,
-                            (int)JalromexUIMessages.CameraState,
-                            (int)CameraInteraction.WilllingToGrab,
+                            (int)MapEditor.MapEditorMessages.MapContact,
+                            (int)MapEditor.MapContactMessages.Over,
                             null
                         );
                     }
@@ -168,7 +168,7 @@ namespace Jalromex.Editors
                     this,
                     null,
                     MessageType.User,
-                    (int)JalromexUIMessages.MapClick,
+                    (int)MapEditor.MapEditorMessages.DrawOntoMap,
                     0,
                     null
                 );

@@ -63,7 +63,7 @@ namespace Jalromex.Editors
         //for showing things in the pane
         private Rectangle ViewPane { get { return new Rectangle(WorldPosition.X + 2, WorldPosition.Y + 14, Width - 4, Height - 16); } }
 
-        public MapEditorTileSetWindow(UI manager, Rectangle rect, MapEditorTileSetWindowInitData initData, MapEditor editor)
+        public MapEditorTileSetWindow(UI.UI manager, Rectangle rect, MapEditorTileSetWindowInitData initData, MapEditor editor)
             : base(manager, rect, initData)
         {
             mData = initData;
@@ -208,7 +208,7 @@ namespace Jalromex.Editors
                         // Data 3 is sent for the left button and 4 for the right, each with the
                         // tile and the offset inside it. This repeats every frame the button is
                         // held.
-                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MessageCodes.ChangeCollisions, mouse.LButtonHeld ? 3 : 4, new Rectangle(mMouseTileX, mMouseTileY, offsetX, offsetY));
+                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MapEditorMessages.TileViewer, mouse.LButtonHeld ? 3 : 4, new Rectangle(mMouseTileX, mMouseTileY, offsetX, offsetY));
 
                         return true;
                     }
@@ -216,7 +216,7 @@ namespace Jalromex.Editors
                     {
                         mStealFocus = false;
                         // When painting ends, data 2 is sent with mTileRect.
-                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MessageCodes.ChangeCollisions, 2, mTileRect);
+                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MapEditorMessages.TileViewer, 2, mTileRect);
                         mTileRect.X = -1;
                     }
                 }
@@ -256,7 +256,7 @@ namespace Jalromex.Editors
                         mStealFocus = false;
                         // Releasing the button sends the finished selection with data 0 and clears
                         // the outline.
-                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MessageCodes.ChangeCollisions, 0, mTileRect);
+                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MapEditorMessages.TileViewer, 0, mTileRect);
                         mTileRect.X = -1;
                     }
                 }
@@ -280,8 +280,8 @@ namespace Jalromex.Editors
                     {
                         // Begin is sent before the first paint message, so the editor sees the
                         // start of the stroke.
-                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MessageCodes.ChangeCollisions, (int)MapEditor.MessageDataValues.Begin, new Rectangle(mMouseTileX, mMouseTileY, offsetX, offsetY));
-                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MessageCodes.ChangeCollisions, mouse.LButtonJustPressed ? 3 : 4, new Rectangle(mMouseTileX, mMouseTileY, offsetX, offsetY));
+                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MapEditorMessages.TileViewer, (int)MapEditor.MapTileSetWindowMessages.CollisionDrawingStart, new Rectangle(mMouseTileX, mMouseTileY, offsetX, offsetY));
+                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MapEditorMessages.TileViewer, mouse.LButtonJustPressed ? 3 : 4, new Rectangle(mMouseTileX, mMouseTileY, offsetX, offsetY));
 
                         mPinTileX = mMouseTileX;
                         mPinTileY = mMouseTileY;

@@ -5,12 +5,7 @@ using System.Xml.Serialization;
 using Jalromex.Drawing;
 using Jalromex.Animationery;
 using Jalromex.World;
-using Jalromex.Zones;
-using Jalromex.Scripts;
-using Jalromex.Fragments;
-using Jalromex.Events;
 
-using Jalromex.Entities.Plugins;
 
 namespace Jalromex.Entities
 {

@@ -1,7 +1,6 @@
 using SdlDotNet.Input;
 using Jalromex.Input;
 using SdlDotNet.Graphics;
-using Jalromex.Xml;
 using System.Drawing;
 using Jalromex.Drawing;
 

@@ -127,7 +127,7 @@ namespace Jalromex.UI
                     // check.
                     Size s = new Size(int.Parse(mWidthEntryWidget.Text), int.Parse(mHeightEntryWidget.Text));
                     // The layer index goes in data2 and the new Size in the data object.
-                    Manager.SendMessage(this, null, MessageType.User, (int)SdlMainWindow.SdlMessageEnum.ChangeMapDimensions, mData.LayerIndex, s);
+                    Manager.SendMessage(this, null, MessageType.User, (int)Editors.MapEditor.MapEditorMessages.LayerSizeEdit, mData.LayerIndex, s);
                     Manager.RemoveWindow(this);
                 }
                 catch { }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using Jalromex.Graphics;
 using Jalromex.Input;
 
 namespace Jalromex.UI

@@ -4,7 +4,6 @@ using Jalromex.Input;
 using SdlDotNet.Graphics;
 using SdlDotNet.Graphics.Primitives;
 using Jalromex.Debugging;
-using Jalromex.Graphics;
 using Tao.OpenGl;
 
 namespace Jalromex.UI
@@ -180,13 +179,13 @@ namespace Jalromex.UI
         /// </summary>
         protected virtual void StartMask(Rectangle maskRect)
         {
-            Gl.glColorMask(0, 0, 0, 0);
+            Gl.glColorMask(false, false, false, false);
             Gl.glEnable(Gl.GL_DEPTH_TEST);
             Gl.glDepthFunc(Gl.GL_ALWAYS);
             Gl.glBindTexture(Gl.GL_TEXTURE_2D, 0);
             // Depth writes must be on while building the mask and off afterwards, so that masked
             // content does not alter it.
-            Gl.glDepthMask(1);
+            Gl.glDepthMask(true);
             Gl.glBegin(Gl.GL_QUADS);
             Gl.glColor4f(1, 1, 1, 1);
             Gl.glVertex3f(0.0f, 0.0f, -100.0f);
@@ -200,8 +199,8 @@ namespace Jalromex.UI
             Gl.glVertex3f(maskRect.Left, maskRect.Bottom, 100.0f);
             Gl.glEnd();
             Gl.glColor4f(1, 1, 1, 1);
-            Gl.glColorMask(1, 1, 1, 1);
-            Gl.glDepthMask(0);
+            Gl.glColorMask(true, true, true, true);
+            Gl.glDepthMask(false);
             Gl.glEnable(Gl.GL_DEPTH_TEST);
             Gl.glDepthFunc(Gl.GL_LESS);
         }

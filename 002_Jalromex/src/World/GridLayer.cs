@@ -1570,13 +1570,13 @@ namespace Jalromex.World
         private void StartMask( Rectangle screenRect )
         {
             // and write our depth mask
-            Gl.glColorMask( 0, 0, 0, 0 );
+            Gl.glColorMask(false, false, false, false);
             // Prepare depth testing
             Gl.glEnable( Gl.GL_DEPTH_TEST );
             Gl.glDepthFunc( Gl.GL_ALWAYS );
             // Draw masks
             Gl.glBindTexture( Gl.GL_TEXTURE_2D, 0 );
-            Gl.glDepthMask( 1 );
+            Gl.glDepthMask(true);
             Gl.glBegin( Gl.GL_QUADS );
             Gl.glColor4f( 1.0f, 1.0f, 1.0f, 1.0f );//1111 = 0xFF mask. So anything we draw will be a depth obstruction
             // The whole screen is filled at depth -100 and the clip rectangle at depth 100,
@@ -1593,9 +1593,9 @@ namespace Jalromex.World
             Gl.glEnd();
             Gl.glColor4f( 1.0f, 1.0f, 1.0f, 1.0f );
             // Turn color writing back on
-            Gl.glColorMask( 1, 1, 1, 1 );
+            Gl.glColorMask(true, true, true, true);
             // And turn depth writing off
-            Gl.glDepthMask( 0 );
+            Gl.glDepthMask(false);
             // From this point forward we will ALWAYS clip anything drawn to this canvas
             Gl.glEnable( Gl.GL_DEPTH_TEST );
             // From here drawing at depth 0 passes GL_LESS only where the clip rectangle set the

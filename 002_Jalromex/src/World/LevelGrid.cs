@@ -4,11 +4,9 @@ using System.Linq;
 using SdlDotNet.Graphics;
 using System.Drawing;
 
-using Jalromex.Xml;
 using System.Xml;
 using Jalromex.Entities;
 using Jalromex.Drawing;
-using Jalromex.Tags;
 using Jalromex.Animationery;
 
 namespace Jalromex.World

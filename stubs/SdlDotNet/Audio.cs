@@ -1,0 +1,97 @@
+// Stand-in for SdlDotNet.Audio (SdlDotNet is served by no registry here): sound effects and
+// music, written from what the game and the engine call. SDL_mixer does the work through
+// Debian's Tao.Sdl; with no sound card, set SDL_AUDIODRIVER=dummy.
+using System;
+using Tao.Sdl;
+using SdlDotNet.Core;
+
+namespace SdlDotNet.Audio
+{
+    public static class Mixer
+    {
+        static bool sOpen;
+
+        internal static void Open()
+        {
+            if (sOpen) return;
+            if (Sdl.SDL_InitSubSystem(Sdl.SDL_INIT_AUDIO) != 0 ||
+                SdlMixer.Mix_OpenAudio(SdlMixer.MIX_DEFAULT_FREQUENCY, (short)SdlMixer.MIX_DEFAULT_FORMAT, 2, 1024) != 0)
+                throw new InvalidOperationException("No audio: " + Sdl.SDL_GetError());
+            sOpen = true;
+        }
+
+        public static int ChannelsAllocated
+        {
+            get { Open(); return SdlMixer.Mix_AllocateChannels(-1); }
+            set { Open(); SdlMixer.Mix_AllocateChannels(value); }
+        }
+    }
+
+    public class Channel
+    {
+        internal Channel(int index) { Index = index; }
+        internal int Index;
+    }
+
+    public class Sound
+    {
+        IntPtr mChunk;
+
+        public Sound(string filename)
+        {
+            Mixer.Open();
+            mChunk = SdlMixer.Mix_LoadWAV(filename);
+            if (mChunk == IntPtr.Zero)
+                throw new System.IO.FileNotFoundException(SdlMixer.Mix_GetError(), filename);
+        }
+
+        public Channel Play()
+        {
+            return new Channel(SdlMixer.Mix_PlayChannel(-1, mChunk, 0));
+        }
+
+        public int Volume
+        {
+            get { return SdlMixer.Mix_VolumeChunk(mChunk, -1); }
+            set { SdlMixer.Mix_VolumeChunk(mChunk, value); }
+        }
+    }
+
+    public class Music
+    {
+        IntPtr mMusic;
+
+        public Music(string filename)
+        {
+            Mixer.Open();
+            mMusic = SdlMixer.Mix_LoadMUS(filename);
+            if (mMusic == IntPtr.Zero)
+                throw new System.IO.FileNotFoundException(SdlMixer.Mix_GetError(), filename);
+        }
+
+        public void Play(int numberOfTimes)
+        {
+            SdlMixer.Mix_PlayMusic(mMusic, numberOfTimes);
+        }
+    }
+
+    public class MusicFinishedEventArgs : EventArgs
+    {
+    }
+
+    public static class MusicPlayer
+    {
+        // Kept in a field so the collector does not take the delegate SDL_mixer calls.
+        static SdlMixer.MusicFinishedDelegate sFinished;
+
+        /// <summary>
+        /// From now on Events raises MusicFinished on its own thread when a piece of music ends.
+        /// </summary>
+        public static void EnableMusicFinishedCallback()
+        {
+            Mixer.Open();
+            sFinished = delegate { Events.sMusicFinished = true; };
+            SdlMixer.Mix_HookMusicFinished(sFinished);
+        }
+    }
+}
