@@ -53,7 +53,7 @@ namespace Jalromex.Animationery
 			XmlDocument xd	= new XmlDocument();
 			// Every path is resolved against Program.DataPath, both here and for the texture named
 			// inside the file.
-			xd.Load(Program.DataPath+FileNameRelativePath);
+			xd.Load(Program.DataPath+FileNameRelativePath.Replace('\\', System.IO.Path.DirectorySeparatorChar));
 			XmlNodeList list;
 			list	= xd.GetElementsByTagName("animation");
 			foreach(XmlElement item in list)
@@ -129,7 +129,7 @@ namespace Jalromex.Animationery
 			attr.Value	= mNumLoops.ToString();
 			settings.Attributes.Append(attr);
 			// FINISH
-			xd.Save(Program.DataPath+FileNameRelativePath);
+			xd.Save(Program.DataPath+FileNameRelativePath.Replace('\\', System.IO.Path.DirectorySeparatorChar));
 			} // end of Save() method
 
 		// UPDATE

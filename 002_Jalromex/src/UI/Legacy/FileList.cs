@@ -188,7 +188,8 @@ namespace Jalromex.UI.Legacy
             // Entering any folder cancels a pending selection.
             mResult = null;
 
-            string fullpath = System.IO.Path.Combine(Program.DataPath, path);
+            // The list keeps backslashes; the file system gets this platform's separator.
+            string fullpath = System.IO.Path.Combine(Program.DataPath, path).Replace('\\', Path.DirectorySeparatorChar);
 
             string[] fileList = Directory.GetFiles(fullpath, mask);
             List<string> tempList = new List<string>(fileList);
@@ -196,7 +197,7 @@ namespace Jalromex.UI.Legacy
             {
                 // Strips the absolute folder prefix and the separator, leaving only the file name.
                 tempList[i] = tempList[i].Remove(0, fullpath.Length);
-                if (tempList[i].StartsWith("\\"))
+                if (tempList[i].StartsWith(Path.DirectorySeparatorChar.ToString()))
                 {
                     tempList[i] = tempList[i].Substring(1);
                 }
@@ -220,7 +221,7 @@ namespace Jalromex.UI.Legacy
             for (int i = 0; i < tempList.Count; i++)
             {
                 // Unlike file names, the leading separator is kept here, for example "\\Maps".
-                tempList[i] = tempList[i].Remove(0, fullpath.Length);
+                tempList[i] = tempList[i].Remove(0, fullpath.Length).Replace(Path.DirectorySeparatorChar, '\\');
             }
             directoryList = tempList.ToArray();
 
