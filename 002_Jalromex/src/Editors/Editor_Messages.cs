@@ -32,7 +32,8 @@ namespace Jalromex.Editors
 
 		public override void Undo()
 		{
-			Level.Grid.SetLayer(mLayerIndex, mCopyOfOldLayer);
+			// A copy goes back, so a redo resizes it and leaves the snapshot as it was.
+			Level.Grid.SetLayer(mLayerIndex, mCopyOfOldLayer.Duplicate());
 		}
 
 		public override void Redo()

@@ -197,7 +197,7 @@ namespace Jalromex.Editors
 			mTooltipBox = null;
 
 			mDrawLayer = new GridLayer(null);
-			mCopyRect2 = new Rectangle();
+			mCopyRect2 = new Rectangle(-1, -1, 0, 0);
 			mDragBox = null;
 			mLevel = null;
 			mCurrentLayer = 0;
@@ -522,12 +522,16 @@ namespace Jalromex.Editors
 			// recorded cannot be undone halfway.
 			if ((mControllers.KeyJustPressed(Key.U) && !(mMouse.LButtonHeld || mMouse.RButtonHeld)))
 			{
+				int layers = mLevel.Grid.NumLayers;
 				mActionManager.Undo();
+				if (layers != mLevel.Grid.NumLayers) ResetTabPane();
 			}
 
 			if ((mControllers.KeyJustPressed(Key.I) && !(mMouse.LButtonHeld || mMouse.RButtonHeld)))
 			{
+				int layers = mLevel.Grid.NumLayers;
 				mActionManager.Redo();
+				if (layers != mLevel.Grid.NumLayers) ResetTabPane();
 			}
 
 			if (mControllers.KeyJustPressed(Key.O))
@@ -558,11 +562,10 @@ namespace Jalromex.Editors
 
 		private void OnButtonUpdate(ButtonID button)
 		{
-			int mouseWorldX = 0;
-			int mouseWorldY = 0;
-			Point position = mCamera.ScreenToWorld(mMouse.Position, Video.Screen.Size);
-			mouseWorldX = position.X;
-			mouseWorldY = position.Y;
+			Rectangle viewPane = mLayerTabWindow.CurrentTab.ViewPane;
+			Rectangle camRect = mCamera.GetScreenWindowInWorldCoords(viewPane.Size);
+			int mouseWorldX = (int)((mMouse.X - viewPane.X) / mCamera.Zoom) + camRect.X;
+			int mouseWorldY = (int)((mMouse.Y - viewPane.Y) / mCamera.Zoom) + camRect.Y;
 
 			switch (button)
 			{
@@ -809,7 +812,7 @@ namespace Jalromex.Editors
 				}
 			}
 
-			if (!(mMouse.LButtonHeld) && mControllers.KeyHeld(Key.G))
+			if (!(mMouse.LButtonHeld) && mControllers.KeyHeld(Key.G) && !mActionManager.OperationPending)
 			{
 				if (mSelectedEntity != null)
 				{
@@ -1213,6 +1216,12 @@ namespace Jalromex.Editors
 						mMapMode = MapModeType.Collision;
 					}
 					break;
+				case ButtonID.EditTileset:
+					// The tile set window's collision mode (message 2) sets and clears tile set
+					// edges.
+					mTileDisplay.Show();
+					mTileDisplay.ReceiveMessage(null, MessageType.User, 2, 0, null);
+					break;
 				case ButtonID.EditSprites:
 					{
 						mMapMode = MapModeType.Sprites;
@@ -1600,8 +1609,10 @@ namespace Jalromex.Editors
 		{
 			switch (mMapMode)
 			{
-				case MapModeType.Tiles:
 				case MapModeType.Collision:
+					OnButtonUpdate(ButtonID.PaintCollision);
+					break;
+				case MapModeType.Tiles:
 					switch ((MapContactMessages)data2)
 					{
 						case MapContactMessages.Held:

@@ -48,7 +48,8 @@ namespace Jalromex.Editors
             mPreviousTile = new LevelTile();
             mPreviousTile.Set(level.Grid.GetTile(gridX, gridY, layer));
 
-            mNewTile = newTile;
+            mNewTile = new LevelTile();
+            mNewTile.Set(newTile);
 
             mGridX = gridX;
             mGridY = gridY;

@@ -93,14 +93,15 @@ namespace Jalromex.Editors
                 entityRect = entity.Box();
                 if (entityRect.Height > maxHeight)
                     maxHeight = entityRect.Height;
-                // The entity that overflows still keeps the position it was given above; only its
-                // drawing moves to the new row, so its box used for highlighting and for hit tests
-                // stays where it overflowed.
+                // The entity that overflows moves to the new row, box and all.
                 if (entityRect.Right > rect.Right - 8)
                 {
                     x = 4;
                     y += maxHeight;
                     maxHeight = 0;
+                    entity.X = rect.X + x + entity.Box().Width;
+                    entity.Y = rect.Y + y + entity.Box().Height;
+                    entityRect = entity.Box();
                 }
 
                 entity.Draw(rect.X + x + entityRect.Width, rect.Y + y + entityRect.Height, 1f, color);

@@ -714,7 +714,7 @@ namespace Jalromex.Entities
 
 		/// <summary>
 		/// When a surface is set, the collision box is used as the screen rectangle, not the sprite
-		/// size. Offset is applied before zoom, so screenX/screenY are in world units.
+		/// size. The box's offset from the position is zoomed and placed at screenX/screenY.
 		/// </summary>
 		public override void Draw(int screenX, int screenY, float zoom, Color color)
 		{
@@ -725,10 +725,8 @@ namespace Jalromex.Entities
 				Rectangle SpriteRect = new Rectangle(0, 0, mSpriteWidth, mSpriteHeight);
 
 				Rectangle Box = this.Box();
-				Box.X += screenX;
-				Box.Y += screenY;
-				(Box.X) = (int)(Box.X * zoom);
-				(Box.Y) = (int)(Box.Y * zoom);
+				(Box.X) = screenX + (int)((Box.X - X) * zoom);
+				(Box.Y) = screenY + (int)((Box.Y - Y) * zoom);
 				(Box.Width) = (int)(Box.Width * zoom);
 				(Box.Height) = (int)(Box.Height * zoom);
 				
@@ -737,10 +735,8 @@ namespace Jalromex.Entities
 			else
 			{
 				Rectangle Box = this.Box();
-				Box.X += screenX;
-				Box.Y += screenY;
-				(Box.X) = (int)(Box.X * zoom);
-				(Box.Y) = (int)(Box.Y * zoom);
+				(Box.X) = screenX + (int)((Box.X - X) * zoom);
+				(Box.Y) = screenY + (int)((Box.Y - Y) * zoom);
 				(Box.Width) = (int)(Box.Width * zoom);
 				(Box.Height) = (int)(Box.Height * zoom);
 

@@ -503,10 +503,10 @@ namespace Jalromex.UI
 
         #region Public Properties
         /// <summary>
-        /// The base path and the typed name are joined with a backslash; an empty base path gives a
-        /// leading backslash.
+        /// The base path and the typed name are joined with the platform's separator; an empty base
+        /// path gives a leading separator.
         /// </summary>
-        public string Result { get { return mData.BasePath + "\\" + mTextEntryWidget.Text; } }
+        public string Result { get { return mData.BasePath + System.IO.Path.DirectorySeparatorChar + mTextEntryWidget.Text; } }
         #endregion
         
         #region Constructors
@@ -577,20 +577,20 @@ namespace Jalromex.UI
                     if (deformatted == @"..\")
                     {
                         // Going up from a single-level path gives the root, an empty base path.
-                        if (!mData.BasePath.Contains(@"\"))
+                        if (!mData.BasePath.Contains(System.IO.Path.DirectorySeparatorChar.ToString()))
                         {
                             mData.BasePath = "";
                         }
                         else
                         {
-                            mData.BasePath = mData.BasePath.Substring(0, mData.BasePath.LastIndexOf('\\'));
+                            mData.BasePath = mData.BasePath.Substring(0, mData.BasePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
                         }
                         Populate();
                     }
                     else
                     {
-                        // Directory names keep their leading backslash when stripped, so appending
-                        // them builds a backslash-joined path.
+                        // Directory names keep their leading separator when stripped, so appending
+                        // them builds a separator-joined path.
                         mData.BasePath += deformatted;
                         Populate();
                     }
@@ -636,7 +636,7 @@ namespace Jalromex.UI
                 // file name relative to the current folder.
                 files[i] = files[i].Remove(0, dataPath.Length);
                 
-                if (files[i].StartsWith(@"\"))
+                if (files[i].StartsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
                 {
                     files[i] = files[i].Substring(1);
                 }

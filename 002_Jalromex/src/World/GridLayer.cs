@@ -1233,9 +1233,11 @@ namespace Jalromex.World
             // because aa vertexArray implies a subset of successful abilities
             StartMask( screenRect );
 
-            // Returns after StartMask has enabled depth testing, so CloseMask is not reached on
-            // this path.
-            if ( mTileSet == null || !mTileSet.Initialised ) return;
+            if ( mTileSet == null || !mTileSet.Initialised )
+            {
+                CloseMask();
+                return;
+            }
 
             mTileSet.Sprite.Check();
 
