@@ -68,12 +68,21 @@ namespace Tests
         /// </summary>
         public static void Game(Func<int, bool> step)
         {
+            Run(GameFolder, rpgcomp.Program.Main, step);
+        }
+
+        /// <summary>
+        /// Runs a program's Main in a data folder, with step at the start of every tick.
+        /// </summary>
+        public static void Run(string dataFolder, Action main, Func<int, bool> step)
+        {
             OnScreen(() =>
             {
-                Directory.SetCurrentDirectory(GameFolder);
+                Directory.SetCurrentDirectory(dataFolder);
+                Xdo("mousemove 300 470");
                 int tick = 0;
                 Events.Tick += (sender, e) => { if (!step(++tick)) Events.QuitApplication(); };
-                try { rpgcomp.Program.Main(); }
+                try { main(); }
                 finally
                 {
                     foreach (string name in new[] { "Tick", "Quit", "MusicFinished" })
@@ -82,13 +91,29 @@ namespace Tests
             });
         }
 
+        /// <summary>
+        /// A copy of a data folder in a new temporary folder, for a test that writes files.
+        /// </summary>
+        public static string CopyOf(string folder)
+        {
+            string copy = Path.Combine(Path.GetTempPath(), "jalromex-" + Path.GetRandomFileName());
+            foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
+            {
+                string relative = file.Substring(folder.Length + 1);
+                if (relative.StartsWith("bin") || relative.StartsWith("obj")) continue;
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(copy, relative)));
+                File.Copy(file, Path.Combine(copy, relative));
+            }
+            return copy;
+        }
+
         public static void Xdo(string arguments)
         {
             Process process = Process.Start(new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false });
             process.WaitForExit();
         }
 
-        public static void Down(string key) { Xdo("mousemove 2 2 keydown " + key); sHeld.Add(key); }
+        public static void Down(string key) { Xdo("keydown " + key); sHeld.Add(key); }
         public static void Up(string key) { Xdo("keyup " + key); sHeld.Remove(key); }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace Jalromex.Example
     /// </summary>
     class Program : Jalromex.Program
     {
-        static MapEditor mEditor;
+        internal static MapEditor mEditor;
 
         [STAThread]
         public static void Main()
