@@ -1,5 +1,14 @@
+using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
+using Jalromex.AI;
+using Jalromex.Drawing;
+using Jalromex.Entities;
+using Jalromex.Input;
+using Jalromex.Sound;
 using Jalromex.World;
+using SdlDotNet.Core;
 using Tao.OpenGl;
 using Xunit;
 
@@ -7,6 +16,8 @@ namespace Tests
 {
     public class EngineTests
     {
+        static readonly string ExampleFolder = Path.Combine(Harness.Root, "002_Jalromex", "example");
+
         [Fact]
         public void TileSetFromImageHasItsTileGridAndDraws()
         {
@@ -21,9 +32,257 @@ namespace Tests
                 Assert.NotEqual(0, tileSet.Sprite.TextureId);
                 tileSet.Sprite.Draw(tileSet.GetTileSourceRect(8), new Rectangle(0, 0, 24, 24), Color.White, false, false, 0);
                 Assert.Equal(Gl.GL_NO_ERROR, Gl.glGetError());
-                byte[] pixel = new byte[4];
-                Gl.glReadPixels(12, 480 - 12, 1, 1, Gl.GL_RGBA, Gl.GL_UNSIGNED_BYTE, pixel);
-                Assert.Equal(new byte[] { 0xe0, 0xc0, 0x40 }, new[] { pixel[0], pixel[1], pixel[2] });
+                Assert.Equal(Color.FromArgb(0xe0, 0xc0, 0x40), Harness.Pixel(12, 12));
+            });
+        }
+
+        [Fact]
+        public void MusicSequencerPlaysASegmentThenAnotherAfterItsPause()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "music-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(Path.Combine(folder, "Resources/Audio/BGM"));
+            foreach (string name in new[] { "a", "b" })
+                File.Copy(Path.Combine(Harness.GameFolder, "resources/audio/ting.ogg"), Path.Combine(folder, "Resources/Audio/BGM", name + ".ogg"));
+            List<float> finished = new List<float>();
+            float clock = 0;
+            Harness.Run(folder, () =>
+            {
+                Harness.Window(folder, 320, 240);
+                MusicSequencer sequencer = new MusicSequencer();
+                sequencer.AddSegment("a");
+                sequencer.AddSegment("b");
+                Events.MusicFinished += (sender, e) => finished.Add(clock);
+                Events.Tick += (sender, e) =>
+                {
+                    clock += e.SecondsElapsed;
+                    sequencer.Update(e.SecondsElapsed);
+                    if (finished.Count == 2 || clock > 15) Events.QuitApplication();
+                };
+                Events.Run();
+            }, tick => true);
+            // The first segment starts after 2 s, the next 3 to 7 s after the first began.
+            Assert.Equal(2, finished.Count);
+            Assert.InRange(finished[0], 1.9f, 3f);
+            Assert.InRange(finished[1] - finished[0], 2.5f, 8f);
+        }
+
+        class Counter : FiniteState
+        {
+            public int Updates, Enters, Exits;
+            public string Next;
+            public Counter(string name, string next) : base(name) { Next = next; }
+            public override string Update(float TimeInterval) { Updates++; return Next; }
+            public override void onEnter() { Enters++; }
+            public override void onExit() { Exits++; }
+            public override string HandleEvent(string eventName) { return eventName == "hit" ? "hurt" : ""; }
+        }
+
+        [Fact]
+        public void StateMachineEntersUpdatesSwitchesAndHandlesEvents()
+        {
+            FiniteStateMachine machine = new FiniteStateMachine();
+            Counter idle = new Counter("idle", "idle"), walk = new Counter("walk", "idle"), hurt = new Counter("hurt", "hurt");
+            machine.AddState(idle);
+            machine.AddState(walk);
+            machine.AddState(hurt);
+            machine.Update(0.1f);
+            Assert.Equal("", machine.GetCurrentStateName());
+
+            machine.Reset("walk");
+            Assert.Equal(1, walk.Enters);
+            machine.Update(0.1f);
+            Assert.Equal("idle", machine.GetCurrentStateName());
+            Assert.Equal(1, walk.Exits);
+            machine.Update(0.1f);
+            Assert.Equal(1, idle.Updates);
+            Assert.Equal(1, idle.Enters);
+
+            machine.Event("nothing");
+            Assert.Same(idle, machine.GetCurrentState());
+            machine.Event("hit");
+            Assert.Equal("hurt", machine.GetCurrentStateName());
+
+            idle.Next = "missing";
+            machine.Transition("idle");
+            Assert.Throws<NullFSMStateException>(() => machine.Update(0.1f));
+            Assert.False(machine.CheckStateExists("missing"));
+        }
+
+        [Fact]
+        public void RouletteWheelLandsOnSlicesByTheirWeight()
+        {
+            RouletteWheel wheel = new RouletteWheel();
+            Assert.Equal(RouletteSlice.mBlankName, wheel.Spin());
+            wheel.AddSlice("rare", 1);
+            wheel.AddSlice("common", 3);
+            RouletteWheel.mRandom = new Random(7);
+            int common = 0;
+            for (int i = 0; i < 4000; i++) if (wheel.Spin() == "common") common++;
+            Assert.InRange(common, 2800, 3200);
+            wheel.Init();
+            Assert.Equal(0, wheel.NumSlices());
+
+            for (int i = 0; i < 100; i++) Assert.InRange(Utils.RandomInRange(3f, 7f), 3f, 7f);
+        }
+
+        [Fact]
+        public void BitmapFontMeasuresLinesAndCodes()
+        {
+            Harness.OnScreen(() =>
+            {
+                Harness.Window(Harness.GameFolder, 640, 480);
+                BitmapFont font = new BitmapFont("resources/fonts/debugfont.fnt");
+                Assert.Equal(12, font.GetStringWidth("ab"));
+                Assert.Equal(24, font.GetStringWidth("ab", 2));
+                // Codes count in the plain width and not in the other; lines are measured apart.
+                Assert.Equal(66, font.GetStringWidth("{c00ff00}ab"));
+                Assert.Equal(18, font.GetStringWidthNoFormatting("{c00ff00}ab\n{J1}abc{/}"));
+                Assert.Equal("abc", font.Deformat("{j2}a{/}b\nc"));
+                Assert.Equal(new Point(18, 10), font.PrintString("{J1}a\n{cff0000}bcd", 0, 0, Color.White));
+
+                Gl.glClear(Gl.GL_COLOR_BUFFER_BIT);
+                font.PrintString("{c00ff00}a{/}b", 10, 10, Color.White);
+                Assert.Equal(Color.FromArgb(0, 255, 0), Harness.Pixel(12, 14));
+                Assert.Equal(Color.FromArgb(255, 255, 255), Harness.Pixel(18, 14));
+
+                Assert.Throws<Exception>(() => font.PrintString("{x}", 0, 0, Color.White));
+                Assert.Throws<Exception>(() => font.GetStringWidth("\u00e9"));
+            });
+        }
+
+        [Fact]
+        public void LevelAndTileSetSaveAndLoadBack()
+        {
+            string folder = Harness.CopyOf(ExampleFolder);
+            Harness.OnScreen(() =>
+            {
+                Harness.Window(folder, 640, 480);
+                Jalromex.Example.ExampleEntityFactory factory = new Jalromex.Example.ExampleEntityFactory();
+                Level level = new Level(factory);
+                level.Grid.AddNewLayer();
+                GridLayer layer = level.Grid.Layer(0);
+                TileSet tiles = new TileSet();
+                tiles.CreateFromTexture("resources/bitmaps/tilesets/tiles.png", 16, 16);
+                layer.TileSet = tiles;
+                layer.TileSet.GetTileData(6).mSolid = LevelTile.SolidEdges.Left | LevelTile.SolidEdges.Top;
+                layer.TileSet.SetTileSize(32, 16);
+                layer.TileSet.GetTileData(3).mSolid = LevelTile.SolidEdges.Right;
+                layer.TileSet.Save();
+                layer.SetSize(3, 2);
+                layer.GetTile(2, 1).Set(7, true, false, 90, LevelTile.SolidEdges.Bottom);
+                layer.AddEntity(factory.CreateEntity(2, 40, 20, true, layer));
+                level.Save("resources/levels/round");
+
+                Level loaded = new Level(factory);
+                loaded.Load("resources/levels/round");
+                loaded.LoadResources();
+                GridLayer back = loaded.Grid.Layer(0);
+                Assert.Equal(new Size(3, 2), new Size(back.Width, back.Height));
+                LevelTile tile = back.GetTile(2, 1);
+                Assert.Equal(7, tile.mIndex);
+                Assert.True(tile.mFlipX);
+                Assert.False(tile.mFlipY);
+                Assert.Equal(90, tile.mRotation);
+                Assert.Equal(LevelTile.SolidEdges.Bottom, tile.mSolid);
+                Entity entity = Assert.Single(back.Entities);
+                Assert.Equal(new Point(40, 20), new Point(entity.X, entity.Y));
+                Assert.Equal(2, entity.Type);
+                Assert.Equal(32, back.TileSet.TileWidth);
+                Assert.Equal(8, back.TileSet.NumTiles);
+                Assert.Equal(LevelTile.SolidEdges.Right, back.TileSet.GetTileData(3).mSolid);
+                Assert.Equal(LevelTile.SolidEdges.None, back.TileSet.GetTileData(6).mSolid);
+
+                Assert.Throws<Exception>(() => new TileSet().Load("resources/levels/none"));
+            });
+        }
+
+        [Fact]
+        public void RecordersTellAHeldKeyAndButtonFromAJustPressedOne()
+        {
+            Harness.OnScreen(() =>
+            {
+                Harness.Window(Harness.GameFolder, 640, 480);
+                KeyboardStateRecorder keys = new KeyboardStateRecorder();
+                Harness.Xdo("mousemove 100 100");
+                Harness.Pump();
+                MouseStateRecorder mouse = new MouseStateRecorder();
+                Harness.Down("z");
+                Harness.Xdo("mousemove 110 105 mousedown 1");
+                Harness.Pump();
+                keys.Update();
+                mouse.Update();
+                Assert.True(keys.KeyJustPressed(SdlDotNet.Input.Key.Z));
+                Assert.True(keys.KeyHeld(SdlDotNet.Input.Key.Z));
+                Assert.True(mouse.LButtonJustPressed);
+                Assert.Equal(new Point(10, 5), mouse.Movement);
+                keys.Update();
+                mouse.Update();
+                Assert.False(keys.KeyJustPressed(SdlDotNet.Input.Key.Z));
+                Assert.True(keys.KeyHeld(SdlDotNet.Input.Key.Z));
+                Assert.False(mouse.LButtonJustPressed);
+                Assert.True(mouse.LButtonHeld);
+                Assert.Equal(Point.Empty, mouse.Movement);
+                Harness.Up("z");
+                Harness.Xdo("mouseup 1");
+                Harness.Pump();
+                keys.Update();
+                mouse.Update();
+                Assert.False(keys.KeyHeld(SdlDotNet.Input.Key.Z));
+                Assert.False(mouse.LButtonHeld);
+            });
+        }
+
+        [Fact]
+        public void CameraMapsScreenAndWorldBothWaysAtItsZoom()
+        {
+            Camera2D camera = new Camera2D();
+            camera.Target = new Vector(400, 300, 0);
+            for (int i = 0; i < 100; i++) camera.Update(1 / 60f);
+            Size screen = new Size(800, 600);
+            Assert.Equal(new Point(400, 300), camera.WorldToScreen(new Point(400, 300), screen));
+            camera.ZoomIn();
+            Assert.Equal(2f, camera.Zoom);
+            Assert.Equal(new Point(420, 320), camera.WorldToScreen(new Point(410, 310), screen));
+            Assert.Equal(new Point(410, 310), camera.ScreenToWorld(new Point(420, 320), screen));
+            camera.ZoomIn();
+            Assert.Equal(3f, camera.Zoom);
+            camera.ZoomOut();
+            camera.ZoomOut();
+            camera.ZoomOut();
+            Assert.Equal(0.5f, camera.Zoom);
+            Assert.Equal(new Rectangle(-400, -300, 1600, 1200), camera.GetScreenWindowInWorldCoords(screen));
+        }
+
+        [Fact]
+        public void DynamicStopsAtASolidTileEdge()
+        {
+            Harness.OnScreen(() =>
+            {
+                Harness.Window(ExampleFolder, 640, 480);
+                Level level = new Level(null);
+                level.Grid.AddNewLayer();
+                GridLayer layer = level.Grid.Layer(0);
+                TileSet tiles = new TileSet();
+                tiles.CreateFromTexture("resources/bitmaps/tilesets/tiles.png", 16, 16);
+                layer.TileSet = tiles;
+                layer.SetSize(8, 3);
+                layer.GetTile(4, 1).mSolid = LevelTile.SolidEdges.Left;
+                EI_Dynamic size = new EI_Dynamic();
+                size.mWidth = 8;
+                size.mHeight = 8;
+                Dynamic mover = new Dynamic((char)0, 1, size);
+                mover.Position = new Vector(20, 28, 0);
+                mover.Velocity = new Vector(1, 0, 0);
+                layer.AddEntity(mover);
+                mover.Layer = layer;
+                for (int i = 0; i < 60; i++)
+                {
+                    mover.Velocity = new Vector(1, 0, 0);
+                    level.Update(1 / 60f);
+                }
+                // Its box, 8 wide around X, ends on the edge at x = 64.
+                Assert.Equal(60, mover.X);
+                Assert.NotEqual(Dynamic.CollisionType.None, mover.collisionR);
             });
         }
     }

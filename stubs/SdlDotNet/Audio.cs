@@ -72,6 +72,7 @@ namespace SdlDotNet.Audio
         public void Play(int numberOfTimes)
         {
             SdlMixer.Mix_PlayMusic(mMusic, numberOfTimes);
+            MusicPlayer.sPlaying = true;
         }
     }
 
@@ -81,17 +82,25 @@ namespace SdlDotNet.Audio
 
     public static class MusicPlayer
     {
-        // Kept in a field so the collector does not take the delegate SDL_mixer calls.
-        static SdlMixer.MusicFinishedDelegate sFinished;
+        static bool sWatching;
+        internal static bool sPlaying;
 
         /// <summary>
-        /// From now on Events raises MusicFinished on its own thread when a piece of music ends.
+        /// From now on Events raises MusicFinished when a piece of music ends. Events asks
+        /// SDL_mixer each loop instead of taking its hook, whose call from the audio thread would
+        /// hold the runtime open at exit.
         /// </summary>
         public static void EnableMusicFinishedCallback()
         {
             Mixer.Open();
-            sFinished = delegate { Events.sMusicFinished = true; };
-            SdlMixer.Mix_HookMusicFinished(sFinished);
+            sWatching = true;
+        }
+
+        internal static bool JustFinished()
+        {
+            if (!sWatching || !sPlaying || SdlMixer.Mix_PlayingMusic() != 0) return false;
+            sPlaying = false;
+            return true;
         }
     }
 }

@@ -29,8 +29,6 @@ namespace SdlDotNet.Core
         public static int Fps { get; set; } = 60;
 
         static bool sQuitting;
-        // Set by SDL_mixer's audio thread; the event itself is raised on the loop's thread.
-        internal static volatile bool sMusicFinished;
 
         public static void Run()
         {
@@ -48,10 +46,9 @@ namespace SdlDotNet.Core
                         else QuitApplication();
                     }
                 }
-                if (sMusicFinished)
+                if (MusicPlayer.JustFinished() && MusicFinished != null)
                 {
-                    sMusicFinished = false;
-                    if (MusicFinished != null) MusicFinished(null, new MusicFinishedEventArgs());
+                    MusicFinished(null, new MusicFinishedEventArgs());
                 }
                 if (sQuitting) break;
 
