@@ -21,6 +21,7 @@ namespace SdlDotNet.Graphics
         {
             if (Sdl.SDL_InitSubSystem(Sdl.SDL_INIT_VIDEO) != 0)
                 throw new InvalidOperationException(Sdl.SDL_GetError());
+            if (sScreen == null) AppDomain.CurrentDomain.ProcessExit += delegate { Sdl.SDL_Quit(); };
             int flags = hardwareSurface ? Sdl.SDL_HWSURFACE : Sdl.SDL_SWSURFACE;
             if (resizable) flags |= Sdl.SDL_RESIZABLE;
             if (openGl) flags |= Sdl.SDL_OPENGL;
