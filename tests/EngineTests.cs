@@ -18,6 +18,16 @@ namespace Tests
     {
         static readonly string ExampleFolder = Path.Combine(Harness.Root, "002_Jalromex", "example");
 
+        // A new layer with the example's tile sheet cut into 16-pixel tiles.
+        static GridLayer FirstLayer(Level level)
+        {
+            level.Grid.AddNewLayer();
+            TileSet tiles = new TileSet();
+            tiles.CreateFromTexture("resources/bitmaps/tilesets/tiles.png", 16, 16);
+            level.Grid.Layer(0).TileSet = tiles;
+            return level.Grid.Layer(0);
+        }
+
         [Fact]
         public void TileSetFromImageHasItsTileGridAndDraws()
         {
@@ -159,11 +169,7 @@ namespace Tests
                 Harness.Window(folder, 640, 480);
                 Jalromex.Example.ExampleEntityFactory factory = new Jalromex.Example.ExampleEntityFactory();
                 Level level = new Level(factory);
-                level.Grid.AddNewLayer();
-                GridLayer layer = level.Grid.Layer(0);
-                TileSet tiles = new TileSet();
-                tiles.CreateFromTexture("resources/bitmaps/tilesets/tiles.png", 16, 16);
-                layer.TileSet = tiles;
+                GridLayer layer = FirstLayer(level);
                 layer.TileSet.GetTileData(6).mSolid = LevelTile.SolidEdges.Left | LevelTile.SolidEdges.Top;
                 layer.TileSet.SetTileSize(32, 16);
                 layer.TileSet.GetTileData(3).mSolid = LevelTile.SolidEdges.Right;
@@ -260,11 +266,7 @@ namespace Tests
             {
                 Harness.Window(ExampleFolder, 640, 480);
                 Level level = new Level(null);
-                level.Grid.AddNewLayer();
-                GridLayer layer = level.Grid.Layer(0);
-                TileSet tiles = new TileSet();
-                tiles.CreateFromTexture("resources/bitmaps/tilesets/tiles.png", 16, 16);
-                layer.TileSet = tiles;
+                GridLayer layer = FirstLayer(level);
                 layer.SetSize(8, 3);
                 layer.GetTile(4, 1).mSolid = LevelTile.SolidEdges.Left;
                 EI_Dynamic size = new EI_Dynamic();
