@@ -237,7 +237,7 @@ namespace rpgcomp
                         if (mStateTimer < 0)
                         {
                             mState = 3;
-                            // The strike animation restarts; it does not loop, so IsFinished can end the
+                            // The strike restarts; it does not loop, so IsFinished can end the
                             // attack.
                             mAnimations[3].Reset();
                             mAnimations[3].Playback = Animation.PlaybackType.Forwards;
