@@ -22,15 +22,13 @@ namespace SdlDotNet.Audio
 
         public static int ChannelsAllocated
         {
-            get { Open(); return SdlMixer.Mix_AllocateChannels(-1); }
             set { Open(); SdlMixer.Mix_AllocateChannels(value); }
         }
     }
 
     public class Channel
     {
-        internal Channel(int index) { Index = index; }
-        internal int Index;
+        internal Channel() { }
     }
 
     public class Sound
@@ -47,12 +45,12 @@ namespace SdlDotNet.Audio
 
         public Channel Play()
         {
-            return new Channel(SdlMixer.Mix_PlayChannel(-1, mChunk, 0));
+            SdlMixer.Mix_PlayChannel(-1, mChunk, 0);
+            return new Channel();
         }
 
         public int Volume
         {
-            get { return SdlMixer.Mix_VolumeChunk(mChunk, -1); }
             set { SdlMixer.Mix_VolumeChunk(mChunk, value); }
         }
     }
