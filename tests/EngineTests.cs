@@ -287,5 +287,25 @@ namespace Tests
                 Assert.NotEqual(Dynamic.CollisionType.None, mover.collisionR);
             });
         }
+
+        [Fact]
+        public void YSortOrdersEntitiesThatShareHeightsWithoutThrowing()
+        {
+            Harness.OnScreen(() =>
+            {
+                Harness.Window(Harness.GameFolder, 640, 480);
+                GridLayer layer = new GridLayer(new Level(null));
+                // Twenty-four entities on three rows, as blocks, blobs and the player stand.
+                for (int i = 0; i < 24; i++)
+                {
+                    Entity entity = new Entity(0, i, null);
+                    entity.Position = new Vector(i, 12 + (i % 3) * 24, 0);
+                    layer.AddEntity(entity);
+                }
+                layer.YSortEntities();
+                for (int i = 1; i < layer.Entities.Count; i++)
+                    Assert.True(layer.Entities[i - 1].Y <= layer.Entities[i].Y);
+            });
+        }
     }
 }

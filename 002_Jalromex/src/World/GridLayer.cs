@@ -348,8 +348,8 @@ namespace Jalromex.World
 
         public void YSortEntities()
         {
-            // This comparer never returns 0 for two different entities at the same Y, so their
-            // order after sorting is not fixed.
+            // Two different entities at the same Y compare as equal, so their order after
+            // sorting is not fixed.
             mEntities.Sort( mYSortEntity );
         }
 
@@ -363,6 +363,7 @@ namespace Jalromex.World
                 if( x == y ) return 0;
                 if( x == null ) return -1;
                 if( y == null ) return 1;
+                if( y.Position.Y == x.Position.Y ) return 0;
                 if( y.Position.Y < x.Position.Y )
                     return 1;
                 else
