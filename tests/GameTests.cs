@@ -232,12 +232,9 @@ namespace Tests
                     Harness.Down("z");
                 }
                 if (tick == 253) Harness.Up("z");
+                // The menu's title box is back.
+                if (tick == 256) Assert.Equal(Color.FromArgb(0x20, 0x30, 0x60), Harness.Pixel(320, 40));
                 return tick < 256;
-            });
-            Harness.Game(tick =>
-            {
-                if (tick == 1) Assert.Equal(Color.FromArgb(0x20, 0x30, 0x60), Harness.Pixel(320, 40));
-                return tick < 1;
             });
         }
 
