@@ -22,7 +22,7 @@ namespace Tests
         string mFile;
         AnimationEditor mEditor;
 
-        void Open()
+        void Open(string name = "test")
         {
             mFolder = Path.Combine(Path.GetTempPath(), "animeditor-" + Path.GetRandomFileName());
             Directory.CreateDirectory(Path.Combine(mFolder, "resources/animations"));
@@ -31,7 +31,7 @@ namespace Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(mFolder, "resources", file)));
                 File.Copy(Path.Combine(Harness.GameFolder, "resources", file), Path.Combine(mFolder, "resources", file));
             }
-            mFile = Path.Combine(mFolder, "resources/animations/test.xml");
+            mFile = Path.Combine(mFolder, "resources/animations/" + name + ".xml");
             string frame = "<frame tx=\"{0}\" ty=\"{1}\" tw=\"24\" th=\"24\" cx=\"-12\" cy=\"0\" dur=\"100\" vx=\"0\" vy=\"0\" urx0=\"2\" ury0=\"-20\" urw0=\"10\" urh0=\"8\""
                 + " urx1=\"0\" ury1=\"0\" urw1=\"0\" urh1=\"0\" urx2=\"0\" ury2=\"0\" urw2=\"0\" urh2=\"0\" urx3=\"0\" ury3=\"0\" urw3=\"0\" urh3=\"0\" />";
             File.WriteAllText(mFile, "<?xml version=\"1.0\"?><animation name=\"test\">" + string.Format(frame, 0, 0) + string.Format(frame, 24, 0)
@@ -96,6 +96,16 @@ namespace Tests
                 Assert.Contains(first, new[] { Floor, Wall });
                 for (int i = 0; i < 6 && Shown == first; i++) Tick();
                 Assert.NotEqual(first, Shown);
+            });
+        }
+
+        [Fact]
+        public void ALongFileNameShortenedInTheListIsPickedWhole()
+        {
+            Harness.OnScreen(() =>
+            {
+                Open("an-animation-with-a-name-that-the-file-list-has-to-shorten");
+                Assert.Contains(Shown, new[] { Floor, Wall });
             });
         }
 

@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using Jalromex.AI;
 using Jalromex.Drawing;
 using Jalromex.Entities;
 using Jalromex.Input;
 using Jalromex.Sound;
+using Jalromex.UI;
 using Jalromex.World;
 using SdlDotNet.Core;
 using Tao.OpenGl;
@@ -155,6 +157,14 @@ namespace Tests
                 Assert.Equal(Color.FromArgb(0, 255, 0), Harness.Pixel(12, 14));
                 Assert.Equal(Color.FromArgb(255, 255, 255), Harness.Pixel(18, 14));
 
+                // In a box: words wrap at their zoomed width, codes hold from word to word, and a
+                // word after a newline follows the line it ended.
+                Assert.Equal(20, font.PrintString("ab ab", new Rectangle(0, 0, 50, 100), Point.Empty, Color.White, 2f).Y);
+                Assert.Equal(new Point(36, 10), font.PrintString("ab\ncd ef", new Rectangle(0, 0, 200, 100), Point.Empty, Color.White));
+                Gl.glClear(Gl.GL_COLOR_BUFFER_BIT);
+                font.PrintString("{c00ff00}a b", new Rectangle(10, 30, 200, 50), Point.Empty, Color.White);
+                Assert.Equal(Color.FromArgb(0, 255, 0), Harness.Pixel(24, 34));
+
                 Assert.Throws<Exception>(() => font.PrintString("{x}", 0, 0, Color.White));
                 Assert.Throws<Exception>(() => font.GetStringWidth("\u00e9"));
             });
@@ -257,6 +267,14 @@ namespace Tests
             camera.ZoomOut();
             Assert.Equal(0.5f, camera.Zoom);
             Assert.Equal(new Rectangle(-400, -300, 1600, 1200), camera.GetScreenWindowInWorldCoords(screen));
+
+            // Two half frames ease as far as one whole frame.
+            Camera2D halves = new Camera2D(), whole = new Camera2D();
+            halves.Target = whole.Target = new Vector(100, 0, 0);
+            halves.Update(1 / 120f);
+            halves.Update(1 / 120f);
+            whole.Update(1 / 60f);
+            Assert.Equal(whole.Position.X, halves.Position.X, 2);
         }
 
         [Fact]
@@ -285,6 +303,11 @@ namespace Tests
                 // Its box, 8 wide around X, ends on the edge at x = 64.
                 Assert.Equal(60, mover.X);
                 Assert.NotEqual(Dynamic.CollisionType.None, mover.collisionR);
+
+                // A box that ends on that edge does not reach the tile behind it.
+                Assert.False(layer.IsSolidWorld(new Rectangle(48, 16, 16, 16), LevelTile.SolidEdges.Left));
+                Assert.True(layer.IsSolidWorld(new Rectangle(48, 16, 17, 16), LevelTile.SolidEdges.Left));
+                Assert.False(level.Grid.IsSolidWorld(new Rectangle(48, 16, 16, 16), 0));
             });
         }
 
@@ -305,6 +328,139 @@ namespace Tests
                 layer.YSortEntities();
                 for (int i = 1; i < layer.Entities.Count; i++)
                     Assert.True(layer.Entities[i - 1].Y <= layer.Entities[i].Y);
+            });
+        }
+
+        [Fact]
+        public void DynamicCollisionFlagsEveryOverlapUntilItEnds()
+        {
+            DynamicCollision collision = new DynamicCollision();
+            Dynamic[] objects = new Dynamic[3];
+            for (int i = 0; i < 3; i++)
+            {
+                EI_Dynamic size = new EI_Dynamic();
+                size.mWidth = 8;
+                size.mHeight = 8;
+                objects[i] = new Dynamic((char)0, i, size);
+                objects[i].CollisionFlags = objects[i].CollidesWith = CollisionFlags.block;
+                collision.AddDynamic(objects[i]);
+            }
+            // The first two overlap; the last one comes onto the second and leaves again.
+            objects[0].Position = new Vector(0, 0, 0);
+            objects[1].Position = new Vector(4, 0, 0);
+            foreach (int x in new[] { 100, 8, 100 })
+            {
+                objects[2].Position = new Vector(x, 0, 0);
+                collision.UpdateDynamicCollision(1 / 60f);
+                Assert.True(objects[0].Intersecting);
+                Assert.True(objects[1].Intersecting);
+                Assert.Equal(x == 8, objects[2].Intersecting);
+            }
+        }
+
+        [Fact]
+        public void LayerAndBlitterDrawWithoutVertexArrays()
+        {
+            Harness.OnScreen(() =>
+            {
+                // A driver with buffer objects and no vertex arrays: the layer draws through its
+                // display lists.
+                Harness.Window(ExampleFolder, 640, 480);
+                GridLayer layer = FirstLayer(new Level(null));
+                FieldInfo field = typeof(GridLayer).GetField("mDisplayList", BindingFlags.NonPublic | BindingFlags.Instance);
+                object support = field.GetValue(layer);
+                support.GetType().GetField("SupportVertexArrays").SetValue(support, false);
+                support.GetType().GetField("SupportVertexBufferObjects").SetValue(support, true);
+                field.SetValue(layer, support);
+                layer.SetSize(2, 2);
+                layer.GetTile(0, 0).Set(1, false, false, 0, LevelTile.SolidEdges.None);
+                Gl.glClear(Gl.GL_COLOR_BUFFER_BIT | Gl.GL_DEPTH_BUFFER_BIT);
+                layer.Draw(new Rectangle(0, 0, 640, 480), Point.Empty, 1, Color.White, false);
+                Assert.Equal(Color.FromArgb(229, 157, 114), Harness.Pixel(8, 8));
+
+                // The floor and wall tiles, flipped: the wall comes first.
+                Harness.Window(Harness.GameFolder, 640, 480);
+                Blitter blitter = new Blitter("resources/bitmaps/gfx.png", 16, false, true);
+                Gl.glClear(Gl.GL_COLOR_BUFFER_BIT);
+                blitter.Draw(new Rectangle(0, 0, 48, 24), new Rectangle(0, 0, 48, 24), Color.White, 1f, true, false, 0);
+                blitter.Flush();
+                Assert.Equal(Color.FromArgb(0x80, 0x80, 0x80), Harness.Pixel(12, 12));
+            });
+        }
+
+        static TabPane NewPane(Jalromex.UI.UI ui)
+        {
+            TabPaneInitData data = new TabPaneInitData();
+            data.Title = "pane";
+            data.TabWidth = 64;
+            return new TabPane(ui, new Rectangle(0, 20, 300, 180), data);
+        }
+
+        [Fact]
+        public void UiWithNoHandlerOrWindowImageSendsAndDraws()
+        {
+            Harness.OnScreen(() =>
+            {
+                Harness.Window(Harness.GameFolder, 640, 480);
+                Jalromex.UI.UI ui = new Jalromex.UI.UI(new Rectangle(0, 0, 640, 480), new BitmapFont("resources/fonts/debugfont.fnt"));
+                ui.SendMessage(null, null, MessageType.User, 0, 0, null);
+
+                // An index set on an empty tab window, then a pane added without selecting it.
+                WindowInitData data = new WindowInitData();
+                data.Title = "window";
+                TabWindow tabs = new TabWindow(ui, new Rectangle(0, 0, 300, 200), data);
+                tabs.CurrentTabIndex = 0;
+                tabs.Update();
+                tabs.AddTab(NewPane(ui));
+                tabs.Draw(Point.Empty, Color.White);
+
+                // The first entry, two lines, is scrolled above the top; the next one starts
+                // below both.
+                TextWidget text = new TextWidget(ui, new Rectangle(0, 300, 200, 100), new TextWidgetInitData());
+                text.AddString("a\nb");
+                text.AddString("c");
+                text.OffsetY = -10;
+                Gl.glClear(Gl.GL_COLOR_BUFFER_BIT | Gl.GL_DEPTH_BUFFER_BIT);
+                text.Draw(Point.Empty, Color.White);
+                Assert.Equal(Color.FromArgb(255, 255, 255), Harness.Pixel(2, 314));
+                Assert.NotEqual(Color.FromArgb(255, 255, 255), Harness.Pixel(2, 304));
+            });
+        }
+
+        [Fact]
+        public void UiGivesAClickToTheShownPaneAlone()
+        {
+            Harness.OnScreen(() =>
+            {
+                Harness.Window(Harness.GameFolder, 640, 480);
+                Jalromex.UI.UI ui = new Jalromex.UI.UI(new Rectangle(0, 0, 640, 480), new BitmapFont("resources/fonts/debugfont.fnt"));
+                ui.SetBaseWindowImage(new GraphicBox("resources/bitmaps/ui/barwindow.png", 16));
+                List<int> pressed = new List<int>();
+                ui.OnMessageEvent = (source, type, data1, data2, dataObject) => pressed.Add(data1);
+                TabWindow tabs = new TabWindow(ui, new Rectangle(0, 0, 300, 200), new WindowInitData());
+                TabPane hidden = NewPane(ui), shown = NewPane(ui);
+                // A button on one spot of each pane.
+                foreach (int id in new[] { 1, 2 })
+                {
+                    ButtonInitData data = new ButtonInitData();
+                    data.OnPressedMessage = MessageType.User;
+                    data.OnPressedMessageData1 = id;
+                    (id == 1 ? hidden : shown).AddWidget(new Button(ui, new Rectangle(10, 10, 100, 100), data));
+                }
+                tabs.AddTab(hidden);
+                tabs.AddTab(shown, true);
+                tabs.Update();
+
+                KeyboardStateRecorder keys = new KeyboardStateRecorder();
+                MouseStateRecorder mouse = new MouseStateRecorder();
+                Harness.Xdo("mousemove 50 60 mousedown 1");
+                Harness.Pump();
+                keys.Update();
+                mouse.Update();
+                tabs.HandleInput(keys, mouse);
+                Harness.Xdo("mouseup 1");
+                Assert.Equal(new[] { 2 }, pressed);
+                Assert.Equal(1, tabs.CurrentTabIndex);
             });
         }
     }

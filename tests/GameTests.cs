@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Reflection;
 using Jalromex.Entities;
 using Jalromex.World;
 using rpgcomp;
@@ -139,6 +140,20 @@ namespace Tests
             Play(tick =>
             {
                 if (tick == 0) NewEnemy(2, 70, 72);
+                return Program.Player.mHealth == 10 && tick < 300;
+            });
+            Assert.True(Program.Player.mHealth < 10);
+        }
+
+        [Fact]
+        public void AGoblinFacingRightStrikesThePlayerOnItsRight()
+        {
+            FieldInfo facingRight = typeof(Goblin).GetField("FacingRight", BindingFlags.NonPublic | BindingFlags.Instance);
+            Enemy goblin = null;
+            Play(tick =>
+            {
+                if (tick == 0) goblin = NewEnemy(2, 28, 72);
+                facingRight.SetValue(goblin, true);
                 return Program.Player.mHealth == 10 && tick < 300;
             });
             Assert.True(Program.Player.mHealth < 10);

@@ -278,7 +278,7 @@ namespace Tests
                 Assert.Equal(16, saved.Grid.Layer(0).Width);
                 Assert.Single(saved.Grid.Layer(0).Entities);
             });
-            Assert.True(File.Exists(Path.Combine(folder, "resources/levels/mine.tileset")));
+            Assert.True(File.Exists(Path.Combine(folder, "resources/bitmaps/tilesets/mine.tileset")));
         }
 
         [Fact]

@@ -346,8 +346,9 @@ namespace rpgcomp
             mAnim = 1;
 
             SdlDotNet.Core.Vector v = base.Position - Program.Player.Position;
-            // If the blob sits exactly on the player, the vector is zero before Normalize.
-            v.Normalize();
+            // If the blob sits exactly on the player, the vector is zero and is left as it is.
+            if (v.Length > 0)
+                v.Normalize();
 
             float spd = 2.5f;
             // A critical knocks the blob back 1.5x harder, at 3.75.

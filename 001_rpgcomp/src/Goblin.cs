@@ -322,7 +322,8 @@ namespace rpgcomp
 
             // Knockback points away from the player; critical hits push 1.5 times harder.
             Vector dir = Position - Program.Player.Position;
-            dir.Normalize();
+            if (dir.Length > 0)
+                dir.Normalize();
             float impulse = 2.5f;
             if (critical)
                 impulse *= 1.5f;

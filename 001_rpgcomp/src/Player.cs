@@ -501,9 +501,10 @@ namespace rpgcomp
             // enemy.
             mHurt = 0.3f;
 
-            // If the two positions match, the direction vector has zero length before Normalize.
+            // If the two positions match, the vector has zero length and is left as it is.
             SdlDotNet.Core.Vector v = base.Position - enemy.Position;
-            v.Normalize();
+            if (v.Length > 0)
+                v.Normalize();
 
             mVelocity.X = v.X * 2.5f;
             mVelocity.Y = v.Y * 2.5f;
@@ -525,9 +526,8 @@ namespace rpgcomp
             int str = min + Program.mRandom.Next(max);
 
             mHealth -= str;
-            // Health has to go below zero to cause death. Landing on exactly 0 leaves the player
-            // alive.
-            if (mHealth < 0)
+            // Landing on exactly 0 kills the player too.
+            if (mHealth <= 0)
             {
                 mHealth = 0;
                 Die();

@@ -143,10 +143,11 @@ namespace rpgcomp
             catch (System.Exception e)
             {
                 // If the font cannot load, the error is shown in the window caption and an empty
-                // tick handler keeps the event loop running, so the window stays open instead of
-                // closing at once.
+                // tick handler keeps the event loop running, so the window stays open until it is
+                // closed.
                 Video.WindowCaption = "ERROR: resources not found (" + e.Message + ")";
                 Events.Tick += new EventHandler<TickEventArgs>(OnTickErrorNothing);
+                Events.Quit += new EventHandler<QuitEventArgs>(this.Quit);
                 Events.Run();
                 return;
             }

@@ -27,7 +27,8 @@ namespace Jalromex.Drawing
 
         /// <summary>
         /// Per-print formatting state changed by inline codes; PrintString resets it at the start
-        /// of every call, so codes never carry over between calls.
+        /// of every call, so codes never carry over between calls. The box overload resets it once
+        /// and keeps it from word to word.
         /// </summary>
         public class FormattingInfo
         {
@@ -172,6 +173,7 @@ namespace Jalromex.Drawing
         List<Page> mPages = new List<Page>();
         Dictionary<int, Char> mChars = new Dictionary<int, Char>();
         FormattingInfo mFormattingInfo = new FormattingInfo();
+        bool mKeepFormatting = false;
 
 
         /// <summary>
@@ -367,9 +369,13 @@ namespace Jalromex.Drawing
 
             // Colour codes override the passed colour, but the passed alpha is always kept when
             // drawing.
-            mFormattingInfo.Reset();
+            if (!mKeepFormatting)
+            {
+                mFormattingInfo.Reset();
 
-            mFormattingInfo.SetColour(color);
+                mFormattingInfo.SetColour(color);
+            }
+            mKeepFormatting = false;
 
             for (int i = 0; i < text.Length; i++)
             {
@@ -492,6 +498,9 @@ namespace Jalromex.Drawing
             int xPos = box.X + offset.X;
             int yPos = box.Y + offset.Y;
 
+            mFormattingInfo.Reset();
+            mFormattingInfo.SetColour(color);
+
             while (!finished)
             {
                 bool carriageReturn = false;
@@ -518,7 +527,7 @@ namespace Jalromex.Drawing
 
                 // A word wider than the whole box still moves to a new line and is then printed
                 // past the right edge.
-                if (xPos + GetStringWidthNoFormatting(currentWord) > box.Right)
+                if (xPos + GetStringWidthNoFormatting(currentWord, zoom) > box.Right)
                 {
                     xPos = box.Left;
                     yPos += (int)(LineHeight * zoom);
@@ -532,15 +541,18 @@ namespace Jalromex.Drawing
                     break;
                 }
 
+                mKeepFormatting = true;
                 Point ret = PrintString(currentWord, xPos, yPos, color, dropShadow, zoom);
                 xPos += ret.X;
-                // A word containing a newline resets to the box's left edge; the height returned
-                // by the inner call is not added, only one extra line.
+                // A word containing a newline moves down as many lines as the inner call did. Its
+                // remainder is drawn from the word's own start, and the next word follows it; a
+                // word that ends on the newline sends the next one to the box's left edge.
                 if (ret.Y > 0)
                 {
-                    xPos = box.Left;
-                    yPos += (int)(LineHeight * zoom);
-                    carriageReturn = true;
+                    yPos += ret.Y;
+                    carriageReturn = ret.X == 0;
+                    if (carriageReturn)
+                        xPos = box.Left;
                 }
 
                 if (currentIndex < text.Length)
@@ -550,11 +562,13 @@ namespace Jalromex.Drawing
                 // starts flush left.
                 if (xPos < box.Right && !carriageReturn)
                 {
+                    mKeepFormatting = true;
                     ret = PrintString(" ", xPos, yPos, color, dropShadow, zoom);
                     xPos += ret.X;
                 }
             }
 
+            mKeepFormatting = false;
             //subtract the base x point from the original box to get the width, and base y position to get 
             //the total vertical height
             return new Point(xPos - box.X - offset.X, yPos - box.Y - offset.Y);

@@ -174,8 +174,7 @@ namespace Jalromex.Drawing
                     }
 
                     Gl.glColor4f( color.R / 255.0f, color.G / 255.0f, color.B / 255.0f, color.A / 255.0f );
-                    // The flip and rotation arguments are not passed on in this path.
-                    mGLSprite.DrawPrepare( sourceRect );
+                    mGLSprite.DrawPrepare( sourceRect, flipx, flipy, rotations );
                     mGLSprite.DrawQuad( destRect );
                 }
             }

@@ -33,7 +33,7 @@ namespace Jalromex.Drawing
 
         public override void Refresh( Surface surface, bool flipSurface )
         {
-            base.Refresh(surface, isFlipped);
+            base.Refresh(surface, flipSurface);
 
             // Size of one pixel in texture coordinates, used to turn pixel rectangles into UV
             // values.

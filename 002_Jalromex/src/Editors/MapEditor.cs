@@ -863,8 +863,9 @@ namespace Jalromex.Editors
 					{
 						// During the drag the entity was moved directly. Here it is put back at
 						// its start position and the move is recorded as one action, so undo
-						// returns it to where the drag began.
-						if (mClickX != MouseWorldX || mClickY != MouseWorldY)
+						// returns it to where the drag began. A drag back to the start records
+						// nothing.
+						if (mClickX != MouseWorldX + mPaintGridX || mClickY != MouseWorldY + mPaintGridY)
 						{
 							mSelectedEntity.Position = new Vector(mClickX, mClickY, 0);
 							mActionManager.AddAction(new MapEditorActionMoveEntity(mSelectedEntity, MouseWorldX + mPaintGridX, MouseWorldY + mPaintGridY, mLevel));
@@ -1133,7 +1134,7 @@ namespace Jalromex.Editors
 					mUI.AddWindow(lp);
 					break;
 				case ButtonID.SaveTileset:
-					path = "resources/levels";
+					path = "resources/bitmaps/tilesets";
 					mask = "*.tileset";
 					CreateFileDialog(path, mask, MapEditorFileDialogOperations.SaveTileSet);
 					break;
@@ -1336,12 +1337,12 @@ namespace Jalromex.Editors
 							{
 								int width = mLevel.Grid.Layer(mCurrentLayer).TileSet.TileWidth;
 								int height = mLevel.Grid.Layer(mCurrentLayer).TileSet.TileHeight;
-								// Snaps the brush preview in screen pixels, unlike the placement
-								// code, which snaps in world coordinates.
-								int mx = (screenX + width / 2) / width;
-								int my = (screenY + height / 2) / height;
-								screenX = mx * width;
-								screenY = my * height;
+								// Snaps the brush preview in world coordinates, as the placement
+								// code does, and shows it on the screen from there.
+								int mx = (worldX + width / 2) / width;
+								int my = (worldY + height / 2) / height;
+								screenX = viewPane.X + origin.X + (int)(mx * width * mCamera.Zoom);
+								screenY = viewPane.Y + origin.Y + (int)(my * height * mCamera.Zoom);
 							}
 							mBrushEntity.Draw(screenX, screenY, mCamera.Zoom, Color.FromArgb(255, 255, 255, 255));
 						}

@@ -139,10 +139,9 @@ namespace Jalromex.Editors
                     {
                         for (int layer = 0; layer < mLevel.Grid.NumLayers; layer++)
                         {
-                            // With all layers shown, the collision overlay is forced on the top
-                            // layer only, and the editor's DrawCollision setting is ignored.
-                            if (layer == mLevel.Grid.NumLayers - 1) drawCol = true; else drawCol = false;
-                            mLevel.Grid.Layer(layer).Draw(myBounds, clientOrigin, mCamera.Zoom, color, drawCol);
+                            // With all layers shown, the collision overlay is drawn on the top
+                            // layer only, when the editor's DrawCollision setting is on.
+                            mLevel.Grid.Layer(layer).Draw(myBounds, clientOrigin, mCamera.Zoom, color, drawCol && layer == mLevel.Grid.NumLayers - 1);
                         }
                     }
                     else

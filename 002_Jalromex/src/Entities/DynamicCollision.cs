@@ -50,8 +50,7 @@ namespace Jalromex.Entities
         }
 
 		/// <summary>
-		/// Marks every active pair that overlaps; the flag is cleared on the first object of each
-		/// pair before testing.
+		/// Marks every active pair that overlaps; every flag is cleared before any pair is tested.
 		/// </summary>
 		public void UpdateDynamicCollision( float TimeInterval )
 		{
@@ -60,12 +59,14 @@ namespace Jalromex.Entities
 
 			int count = mObjects.Count;
 
-			// The last object is never the first of a pair, so its Intersecting flag is not
-			// cleared here and only ever gets set.
+			// Cleared first, so a flag set by an earlier pair is not lost, and the last object's
+			// flag clears too.
+			for (int i=0; i<count; i++)
+				mObjects[i].Intersecting = false;
+
 			for (int i=0; i<count-1; i++)
 			{
 				obj1 = mObjects[i];
-				obj1.Intersecting = false;
 
 				if ( !obj1.Active )
 				{
@@ -231,7 +232,7 @@ namespace Jalromex.Entities
                     Direction.Normalize();
 
                     Vector Force = Direction * Speed;
-                    Vector Force2 = Direction * Speed;
+                    Vector Force2 = Direction * -Speed;
 
                     if (obj1.Y < obj2.Y)
                         obj1.SetPush(Force);

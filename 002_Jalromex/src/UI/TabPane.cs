@@ -87,10 +87,10 @@ namespace Jalromex.UI
 
             title = Manager.ShrinkTitle(title, mData.TabWidth);
 
-            // Uses BaseWindowImage.Border without the null check used above.
+            // With no window image there is no border to step past.
             Manager.Font.PrintString(
                     title,
-                    LocalPosition.X + mTabX + location.X + Manager.BaseWindowImage.Border,
+                    LocalPosition.X + mTabX + location.X + (Manager.BaseWindowImage != null ? Manager.BaseWindowImage.Border : 0),
                     LocalPosition.Y + location.Y - Manager.Font.LineHeight,
                     Color.White,
                     true
@@ -120,7 +120,9 @@ namespace Jalromex.UI
 
         public override bool HandleInput(KeyboardStateRecorder keys, MouseStateRecorder mouse)
         {
-            bool handled = base.HandleInput(keys, mouse);
+            // Only the selected pane's widgets are shown, so only they take input; every pane's tab
+            // still does.
+            bool handled = Selected && base.HandleInput(keys, mouse);
 
             if (!handled)
             {

@@ -149,10 +149,15 @@ namespace Jalromex.UI
                 tabX += mTabPanes[i].TabWidth - 1;
             }
 
-            // This catches a selection left past the end by Clear or RemoveTab.
+            // This catches a selection left past the end by Clear or RemoveTab, and one left at -1
+            // by an empty window once panes are added.
             if (mSelectedTab >= mTabPanes.Count)
             {
                 mSelectedTab = mTabPanes.Count - 1;
+            }
+            if (mSelectedTab < 0 && mTabPanes.Count > 0)
+            {
+                mSelectedTab = 0;
             }
         }
 
@@ -182,8 +187,8 @@ namespace Jalromex.UI
                     mTabPanes[i].Draw(location, color);
                 }
 
-                //Draw selected tab
-                if (mTabPanes[mSelectedTab] != null)
+                //Draw selected tab; none is selected while the index is -1
+                if (mSelectedTab >= 0 && mTabPanes[mSelectedTab] != null)
                 {
                     mTabPanes[mSelectedTab].Draw(location, color);
                 }

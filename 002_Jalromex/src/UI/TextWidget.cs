@@ -103,14 +103,18 @@ namespace Jalromex.UI
                     offset.X = mOffset.X;
                     offset.Y = y;
 
-                    // Lines scrolled above the top are skipped, but their height is still counted
-                    // so later lines keep their positions.
+                    // Lines scrolled above the top are skipped, but their height, newlines and all,
+                    // is still counted so later lines keep their positions.
                     if (y >= 0)
                     {
                         strdim = Manager.Font.PrintString(mText[i], drect, offset, color);
                         // The height reported by PrintString is added on top of LineHeight, so a
                         // multi-line string pushes the following strings down.
                         usedySpace += strdim.Y;
+                    }
+                    else
+                    {
+                        usedySpace += GetNumNewlines(mText[i]) * Manager.Font.LineHeight;
                     }
                 }
 

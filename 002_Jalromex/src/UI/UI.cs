@@ -170,14 +170,14 @@ namespace Jalromex.UI
         {
             bool messageReceived = false;
 
-            // Falls back to OnMessageEvent when there is no destination or the destination returns
-            // false.
+            // Falls back to OnMessageEvent, if one is set, when there is no destination or the
+            // destination returns false.
             if (DestinationWidget != null)
             {
                 messageReceived = DestinationWidget.ReceiveMessage(SourceWidget, messageType, data1, data2, dataObject);
             }
 
-            if (!messageReceived)
+            if (!messageReceived && OnMessageEvent != null)
             {
                 OnMessageEvent(SourceWidget, messageType, data1, data2, dataObject);
             }

@@ -101,13 +101,12 @@ namespace Jalromex.UI
 
         public override void UpdateWorldPos(Point location)
         {
+            // This container's position is updated first, so children follow it in the same frame.
+            base.UpdateWorldPos(location);
             foreach (Widget widget in mWidgets)
             {
-                // Children get WorldPosition as it stands before the base update for this
-                // container. This means they use last frame's position if this container moved.
                 widget.UpdateWorldPos(WorldPosition);
             }
-            base.UpdateWorldPos(location);
         }
 
         /// <summary>

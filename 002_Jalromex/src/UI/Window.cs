@@ -141,22 +141,24 @@ namespace Jalromex.UI
             }
 
 
-            // Children and the title are clipped to the area inside the window image's border.
+            // Children and the title are clipped to the area inside the window image's border;
+            // with no window image there is no border.
+            int border = Manager.BaseWindowImage != null ? Manager.BaseWindowImage.Border : 0;
             Rectangle borderedArea = GetRelativeRect(location);
-            borderedArea.X += Manager.BaseWindowImage.Border;
-            borderedArea.Y += Manager.BaseWindowImage.Border;
-            borderedArea.Width -= 2 * Manager.BaseWindowImage.Border;
-            borderedArea.Height -= 2 * Manager.BaseWindowImage.Border;
+            borderedArea.X += border;
+            borderedArea.Y += border;
+            borderedArea.Width -= 2 * border;
+            borderedArea.Height -= 2 * border;
             StartMask(borderedArea);
 
             string shortenedTitle = Title;
             if (shortenedTitle != null)
             {
                 // The title is shortened to fit between the left and right borders.
-                shortenedTitle = Manager.ShrinkTitle( shortenedTitle, Width - (Manager.BaseWindowImage.Border * 2));
+                shortenedTitle = Manager.ShrinkTitle( shortenedTitle, Width - (border * 2));
                 Manager.Font.PrintString(shortenedTitle,
-                    LocalPosition.X + location.X + Manager.BaseWindowImage.Border,
-                    LocalPosition.Y + location.Y + Manager.BaseWindowImage.Border,
+                    LocalPosition.X + location.X + border,
+                    LocalPosition.Y + location.Y + border,
                     color, true);
             }
 
@@ -652,11 +654,8 @@ namespace Jalromex.UI
             // We don't want to display the .svn directory!
             if (mDirectoryList.Count > 0)
             {
-                // Only the first directory returned is checked for a .svn entry.
-                if (mDirectoryList[0].Contains(@"\.svn"))
-                {
-                    mDirectoryList.Remove(mDirectoryList[0]);
-                }
+                // Every .svn entry is taken out, wherever it sorts.
+                mDirectoryList.RemoveAll(directory => System.IO.Path.GetFileName(directory) == ".svn");
             }
             
             for (int i = 0; i < mDirectoryList.Count; i++)

@@ -90,10 +90,10 @@ namespace Jalromex.World
             }
 
             // At 60 updates per second amt is 1 and factor is 0.8, so each update covers 80% of
-            // the remaining gap.
+            // the remaining gap; two updates of half that time leave the same 20%.
             Vector diff = Target - mPosition;
             float amt = 60 * TimeInterval;
-            float factor = (float)System.Math.Pow(0.800000011920929f, amt);
+            float factor = 1.0f - (float)System.Math.Pow(0.2f, amt);
             diff *= factor;
 
             mPosition += diff;

@@ -445,7 +445,9 @@ namespace Jalromex.World
         {
             // Now check if we're colliding with a non-passable tile more towards the
             // direction of movement
-            Rectangle tileRect = WorldToTile( collisionRect );
+            // Right and Bottom lie one past the rectangle, so the tiles are taken up to those of
+            // its last pixel.
+            Rectangle tileRect = WorldToTile( new Rectangle( collisionRect.X, collisionRect.Y, collisionRect.Width - 1, collisionRect.Height - 1 ) );
             // The loops use <= because WorldToTile gives a rectangle whose Right and Bottom are
             // the last covered tile, not one past it.
             for( int y = tileRect.Top; y <= tileRect.Bottom; ++y )
@@ -1461,11 +1463,13 @@ namespace Jalromex.World
 
              if( mDisplayList.SupportVertexBufferObjects )
              {
+                // The names of the last rebuild are freed first; names of 0 are ignored.
+                Gl.glDeleteBuffersARB( 2, mDisplayList.VBOIDs );
                 Gl.glGenBuffersARB( 2, mDisplayList.VBOIDs );
              }
 
-            // Display Lists
-            else if( mDisplayList.SupportDisplayLists )
+            // Display Lists, which Draw calls whether or not buffer objects are offered
+            if( mDisplayList.SupportDisplayLists )
             {
                 // Create display list
                 if( mDisplayList.ListID != -1 )

@@ -314,8 +314,8 @@ namespace Jalromex.World
 
 		public bool IsSolidWorld(Rectangle collisionRect, int layer)
 		{
-			//convert ragne into tile space
-			Rectangle	tileBox			= WorldToTile(collisionRect, layer);
+			//convert ragne into tile space, up to the tiles of its last pixel: Right and Bottom lie one past it
+			Rectangle	tileBox			= WorldToTile(new Rectangle(collisionRect.X, collisionRect.Y, collisionRect.Width - 1, collisionRect.Height - 1), layer);
 
 			//just job through each tile within the range of the rectangle
 			for(int i = tileBox.Top; i <= tileBox.Bottom; i++)

@@ -6,8 +6,8 @@ using Jalromex.Drawing;
 namespace Jalromex.UI.Legacy
 {
     /// <summary>
-    /// A file list with a filename box under it; clicking a list entry copies its displayed name
-    /// into the box.
+    /// A file list with a filename box under it; clicking a file copies its name into the box,
+    /// and clicking a folder its displayed name.
     /// </summary>
     public class FileDialog : FileList
     {
@@ -24,9 +24,8 @@ namespace Jalromex.UI.Legacy
 
             if (mSelected != -1)
             {
-                // Takes the displayed text, so a shortened name ending up with "..." in it is what
-                // lands in the box.
-                mTextEntryDialog.Result = mDisplayList[mSelected];
+                // A file's full name, not its shortened row.
+                mTextEntryDialog.Result = mResult ?? mDisplayList[mSelected];
             }
         }
 

@@ -144,15 +144,17 @@ namespace Jalromex.UI.Legacy
                                     {
                                         // Folder entries keep the leading separator left over from
                                         // trimming in Populate, so appending them gives a valid
-                                        // relative path.
-                                        mPath += mDisplayList[i];
+                                        // relative path; at the top level it is dropped, so the
+                                        // path stays relative to the data root.
+                                        mPath = (mPath + mDisplayList[i]).TrimStart('\\');
                                         Populate(mPath, mMask);
                                         break;
                                     }
                                 }
-                                else
+                                else if (mDisplayListColors[i] == Color.White)
                                 {
-                                    mResult = mDisplayList[i];
+                                    // The full name, not the row's shortened one.
+                                    mResult = mFileList[mScrollBarY.ScrollY / mListSpacing + i - mDirectoryList.Length];
                                 }
                             }
                         }
@@ -210,12 +212,8 @@ namespace Jalromex.UI.Legacy
             tempList.AddRange(directoryList);
             if (tempList.Count > 0)
             {
-                // Only the first folder is checked, so a ".svn" folder is hidden only when it
-                // sorts first.
-                if (tempList[0].Contains("\\.svn"))
-                {
-                    tempList.Remove(tempList[0]);
-                }
+                // A ".svn" folder is hidden wherever it sorts.
+                tempList.RemoveAll(folder => Path.GetFileName(folder) == ".svn");
             }
 
             for (int i = 0; i < tempList.Count; i++)
