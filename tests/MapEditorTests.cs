@@ -183,6 +183,14 @@ namespace Tests
                 }));
         }
 
+        [Fact]
+        public void APaletteEntityWrappedToANewRowIsPicked()
+        {
+            // The palette made narrow: the widest entity wraps below the others.
+            Edit(Tool(MapEditor.ButtonID.EditSprites), Drag(778, 450, 560, 450, 1), Click(548, 370, 3), Click(200, 200),
+                (System.Action)(() => Assert.Equal(2, Assert.Single(Layer(0).Entities).Type)));
+        }
+
         // The third tab's title shows only when there are two layers.
         static bool ThreeTabs { get { return Harness.Pixel(208, 20).ToArgb() == Color.White.ToArgb(); } }
 
