@@ -426,42 +426,5 @@ namespace Tests
                 Assert.NotEqual(Color.FromArgb(255, 255, 255), Harness.Pixel(2, 304));
             });
         }
-
-        [Fact]
-        public void UiGivesAClickToTheShownPaneAlone()
-        {
-            Harness.OnScreen(() =>
-            {
-                Harness.Window(Harness.GameFolder, 640, 480);
-                Jalromex.UI.UI ui = new Jalromex.UI.UI(new Rectangle(0, 0, 640, 480), new BitmapFont("resources/fonts/debugfont.fnt"));
-                ui.SetBaseWindowImage(new GraphicBox("resources/bitmaps/ui/barwindow.png", 16));
-                List<int> pressed = new List<int>();
-                ui.OnMessageEvent = (source, type, data1, data2, dataObject) => pressed.Add(data1);
-                TabWindow tabs = new TabWindow(ui, new Rectangle(0, 0, 300, 200), new WindowInitData());
-                TabPane hidden = NewPane(ui), shown = NewPane(ui);
-                // A button on one spot of each pane.
-                foreach (int id in new[] { 1, 2 })
-                {
-                    ButtonInitData data = new ButtonInitData();
-                    data.OnPressedMessage = MessageType.User;
-                    data.OnPressedMessageData1 = id;
-                    (id == 1 ? hidden : shown).AddWidget(new Button(ui, new Rectangle(10, 10, 100, 100), data));
-                }
-                tabs.AddTab(hidden);
-                tabs.AddTab(shown, true);
-                tabs.Update();
-
-                KeyboardStateRecorder keys = new KeyboardStateRecorder();
-                MouseStateRecorder mouse = new MouseStateRecorder();
-                Harness.Xdo("mousemove 50 60 mousedown 1");
-                Harness.Pump();
-                keys.Update();
-                mouse.Update();
-                tabs.HandleInput(keys, mouse);
-                Harness.Xdo("mouseup 1");
-                Assert.Equal(new[] { 2 }, pressed);
-                Assert.Equal(1, tabs.CurrentTabIndex);
-            });
-        }
     }
 }

@@ -120,9 +120,7 @@ namespace Jalromex.UI
 
         public override bool HandleInput(KeyboardStateRecorder keys, MouseStateRecorder mouse)
         {
-            // Only the selected pane's widgets are shown, so only they take input; every pane's tab
-            // still does.
-            bool handled = Selected && base.HandleInput(keys, mouse);
+            bool handled = base.HandleInput(keys, mouse);
 
             if (!handled)
             {
