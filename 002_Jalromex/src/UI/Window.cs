@@ -651,12 +651,8 @@ namespace Jalromex.UI
             string[] directories = System.IO.Directory.GetDirectories(dataPath);
             mDirectoryList.AddRange(directories);
             
-            // We don't want to display the .svn directory!
-            if (mDirectoryList.Count > 0)
-            {
-                // Every .svn entry is taken out, wherever it sorts.
-                mDirectoryList.RemoveAll(directory => System.IO.Path.GetFileName(directory) == ".svn");
-            }
+            // We don't want to display the .svn directory, wherever it sorts!
+            mDirectoryList.RemoveAll(directory => System.IO.Path.GetFileName(directory) == ".svn");
             
             for (int i = 0; i < mDirectoryList.Count; i++)
             {

@@ -210,11 +210,8 @@ namespace Jalromex.UI.Legacy
             string[] directoryList = Directory.GetDirectories(fullpath);
             tempList.Clear();
             tempList.AddRange(directoryList);
-            if (tempList.Count > 0)
-            {
-                // A ".svn" folder is hidden wherever it sorts.
-                tempList.RemoveAll(folder => Path.GetFileName(folder) == ".svn");
-            }
+            // A ".svn" folder is hidden wherever it sorts.
+            tempList.RemoveAll(folder => Path.GetFileName(folder) == ".svn");
 
             for (int i = 0; i < tempList.Count; i++)
             {
