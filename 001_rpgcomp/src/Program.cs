@@ -86,7 +86,7 @@ namespace rpgcomp
         /// </summary>
         public static List<Enemy> mRemoveEnemies = new List<Enemy>();
         public List<HitEffect> mHitEffects = new List<HitEffect>();
-        public EF mEntityFactory = new EF(new Jalromex.Entities.DynamicCollision());
+        public RPGEntityFactory mEntityFactory = new RPGEntityFactory(new Jalromex.Entities.DynamicCollision());
 
         // building a level
         private int mWidth = 10;

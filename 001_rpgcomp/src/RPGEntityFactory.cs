@@ -7,9 +7,9 @@ using SdlDotNet;
 
 namespace rpgcomp
 {
-    class EF : Jalromex.Entities.EntityFactory
+    class RPGEntityFactory : Jalromex.Entities.EntityFactory
     {
-        public EF(DynamicCollision dc)
+        public RPGEntityFactory(DynamicCollision dc)
             : base(dc)
         {
         }
