@@ -67,7 +67,7 @@ namespace rpgcomp
 
         public HitNumbers()
         {
-            for (int i = 0; i < 64; ++i)
+            for (int i = 0; i < mHitNumbers.Length; ++i)
             {
                 mHitNumbers[i] = new HitNumber();
             }

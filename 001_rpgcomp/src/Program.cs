@@ -162,7 +162,7 @@ namespace rpgcomp
             mBox = new GraphicBox("resources/bitmaps/ui/barwindow.png", 16);
 
             // create player
-            mEntityFactory.CreateEntity(0, 48, 72, true, mLevel.Grid.Layer(0));
+            mEntityFactory.CreateEntity((int)RPGEntityFactory.EntityTypes.Player, 48, 72, true, mLevel.Grid.Layer(0));
 
             // create anim editor stuff
             mAnimEditor.LoadResources();
@@ -387,7 +387,7 @@ namespace rpgcomp
                             // fresh player; the factory deactivates the old player.
                             mLevels.Clear();
                             CreateLevel();
-                            mEntityFactory.CreateEntity(0, 48, 72, true, mLevel.Grid.Layer(0));
+                            mEntityFactory.CreateEntity((int)RPGEntityFactory.EntityTypes.Player, 48, 72, true, mLevel.Grid.Layer(0));
                             mState = State.Game;
 
                             PlaySound(0);

@@ -93,8 +93,8 @@ namespace rpgcomp
             // spawns only when the Blob roll fails or Blob is not enabled.
             for (int i = 0; i < 20; i++)
             {
-                if (TryCreate(EnemyTypes.Blob, 1)) { continue; }
-                if (TryCreate(EnemyTypes.Goblin, 2)) { continue; }
+                if (TryCreate(EnemyTypes.Blob, (int)RPGEntityFactory.EntityTypes.Blob)) { continue; }
+                if (TryCreate(EnemyTypes.Goblin, (int)RPGEntityFactory.EntityTypes.Goblin)) { continue; }
             }
         }
 
