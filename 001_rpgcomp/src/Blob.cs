@@ -329,11 +329,11 @@ namespace rpgcomp
             {
                 // Higher tiers tint greener by dividing red and blue by the tier. For example,
                 // tier 2 halves them.
-                float red = (float)color.R * (1f / (float)str);
-                float green = (float)color.G;
-                float blue = (float)color.B * (1f / (float)str);
+                float red = color.R * (1f / str);
+                float green = color.G;
+                float blue = color.B * (1f / str);
 
-                color = Color.FromArgb(255, (int)(red), (int)(green), (int)(blue));
+                color = Color.FromArgb(255, (int)red, (int)green, (int)blue);
             }
 
             mAnimations[mAnim].DrawScaled(screenX, screenY, zoom, false, color);

@@ -101,10 +101,7 @@ namespace rpgcomp
             {
                 if (hn.mTimer <= 0)
                 {
-                    TextType t = TextType.Health;
-                    string a = "+" + amount.ToString();
-
-                    NewText(a, position, hn, t);
+                    NewText("+" + amount.ToString(), position, hn, TextType.Health);
                     return;
                 }
             }
@@ -116,10 +113,7 @@ namespace rpgcomp
            {
                if (hn.mTimer <= 0)
                {
-                   TextType t = TextType.Coin;
-                   string a = "-" + amount.ToString();
-
-                   NewText(a, position, hn, t);
+                   NewText("-" + amount.ToString(), position, hn, TextType.Coin);
                    return;
                }
            }
@@ -131,10 +125,7 @@ namespace rpgcomp
             {
                 if (hn.mTimer <= 0)
                 {
-                    TextType t = TextType.LevelUp;
-                    string a = "Level Up!";
-
-                    NewText(a, position, hn, t);
+                    NewText("Level Up!", position, hn, TextType.LevelUp);
                     return;
                 }
             }
@@ -146,10 +137,7 @@ namespace rpgcomp
             {
                 if (hn.mTimer <= 0)
                 {
-                    TextType t = TextType.Hit;
-                    string a = amount.ToString();
-
-                    NewText(a, position, hn, t);
+                    NewText(amount.ToString(), position, hn, TextType.Hit);
                     return;
                 }
             }

@@ -224,7 +224,7 @@ namespace rpgcomp
             int height = mHeight + 1;
             // This replaces mLevel and builds a single floor, so callers that start a new game
             // clear mLevels first.
-            mLevel = new Level((EntityFactory)mEntityFactory);
+            mLevel = new Level(mEntityFactory);
 
             mLevel.Grid.AddNewLayer();
             mLevel.Grid.AddNewLayer();
