@@ -308,7 +308,7 @@ namespace rpgcomp
                                         if (enemy.Active && enemy.Vulnerable() && enemy.Box().IntersectsWith(attack))
                                         {
                                             // Hit them!
-                                            bool p = (Program.mRandom.NextDouble() > mCriticalChance);
+                                            bool criticalHit = (Program.mRandom.NextDouble() > mCriticalChance);
 
                                             hit = true;
 
@@ -330,7 +330,7 @@ namespace rpgcomp
                                             if (max < 2)
                                                 max = 2;
 
-                                            if (p)
+                                            if (criticalHit)
                                             {
                                                 critical = true;
 
@@ -343,16 +343,15 @@ namespace rpgcomp
                                                 Program.Instance.NewHitEffect(new Point(enemy.X, enemy.Y - 18));
                                             }
 
-                                            int str = min + Program.mRandom.Next(max);
+                                            int damage = min + Program.mRandom.Next(max);
 
-                                            enemy.Hurt(str, p);
-                                            Program.Instance.mHitNumbers.NewHitNumber(str, new Point(enemy.X, enemy.Y - 18));
+                                            enemy.Hurt(damage, criticalHit);
+                                            Program.Instance.mHitNumbers.NewHitNumber(damage, new Point(enemy.X, enemy.Y - 18));
 
                                             // They were killed
                                             if (enemy.Dead)
                                             {
-                                                int exp = enemy.GetStrength();
-                                                mExperience += exp;
+                                                mExperience += enemy.GetStrength();
                                                 // A loop, because a large kill can cover several
                                                 // level thresholds at once.
                                                 while (mExperience >= mNextLevel)
@@ -523,9 +522,9 @@ namespace rpgcomp
             if (max < 2)
                 max = 2;
 
-            int str = min + Program.mRandom.Next(max);
+            int damage = min + Program.mRandom.Next(max);
 
-            mHealth -= str;
+            mHealth -= damage;
             // Landing on exactly 0 kills the player too.
             if (mHealth <= 0)
             {
@@ -542,7 +541,7 @@ namespace rpgcomp
                 Program.Instance.mDeadText += '.';
             }
 
-            Program.Instance.mHitNumbers.NewHitNumber(str, new Point(base.X, base.Y));
+            Program.Instance.mHitNumbers.NewHitNumber(damage, new Point(base.X, base.Y));
 
             if (!Dead)
             {
