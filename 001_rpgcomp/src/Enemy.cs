@@ -60,8 +60,7 @@ namespace rpgcomp
         }
 
         /// <summary>
-        /// 0.5s of invulnerability after each hit. Death happens at 0 or less, unlike the player,
-        /// who needs to go below 0.
+        /// 0.5s of invulnerability after each hit. Death happens at 0 or less, as for the player.
         /// </summary>
         public virtual void Hurt(int damage, bool critical)
         {
