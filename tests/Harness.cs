@@ -22,7 +22,7 @@ namespace Tests
     static class Harness
     {
         public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
-        public static readonly string GameFolder = Path.Combine(Root, "001_rpgcomp");
+        public static readonly string GameFolder = Path.Combine(Root, "rpgcomp");
 
         static BlockingCollection<Action> sWork;
         static List<string> sHeld = new List<string>();
