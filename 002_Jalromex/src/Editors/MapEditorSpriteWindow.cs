@@ -54,7 +54,7 @@ namespace Jalromex.Editors
                         if (mouse.RButtonJustPressed)
                         {
                             mSelectedEntity = i;
-                            Manager.SendMessage(this, null, MessageType.User, 6, 0, mEntities[i]);
+                            Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MapEditorMessages.SpriteViewer, 0, mEntities[i]);
                             handled = true;
                         }
                     }

@@ -205,18 +205,18 @@ namespace Jalromex.Editors
                         mPinTileX = mMouseTileX;
                         mPinTileY = mMouseTileY;
 
-                        // Data 3 is sent for the left button and 4 for the right, each with the
-                        // tile and the offset inside it. This repeats every frame the button is
-                        // held.
-                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MapEditorMessages.TileViewer, mouse.LButtonHeld ? 3 : 4, new Rectangle(mMouseTileX, mMouseTileY, offsetX, offsetY));
+                        // SetCollision is sent for the left button and UnsetCollision for the right,
+                        // each with the tile and the offset inside it. This repeats every frame the
+                        // button is held.
+                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MapEditorMessages.TileViewer, (int)(mouse.LButtonHeld ? MapEditor.MapTileSetWindowMessages.SetCollision : MapEditor.MapTileSetWindowMessages.UnsetCollision), new Rectangle(mMouseTileX, mMouseTileY, offsetX, offsetY));
 
                         return true;
                     }
                     else if (!mouse.RButtonHeld && !mouse.LButtonHeld)
                     {
                         mStealFocus = false;
-                        // When painting ends, data 2 is sent with mTileRect.
-                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MapEditorMessages.TileViewer, 2, mTileRect);
+                        // When painting ends, CollisionDrawingEnd is sent with mTileRect.
+                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MapEditorMessages.TileViewer, (int)MapEditor.MapTileSetWindowMessages.CollisionDrawingEnd, mTileRect);
                         mTileRect.X = -1;
                     }
                 }
@@ -254,9 +254,9 @@ namespace Jalromex.Editors
                     else if (!mouse.RButtonHeld && !mouse.LButtonHeld)
                     {
                         mStealFocus = false;
-                        // Releasing the button sends the finished selection with data 0 and clears
+                        // Releasing the button sends the finished selection as GrabTiles and clears
                         // the outline.
-                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MapEditorMessages.TileViewer, 0, mTileRect);
+                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MapEditorMessages.TileViewer, (int)MapEditor.MapTileSetWindowMessages.GrabTiles, mTileRect);
                         mTileRect.X = -1;
                     }
                 }
@@ -281,7 +281,7 @@ namespace Jalromex.Editors
                         // Begin is sent before the first paint message, so the editor sees the
                         // start of the stroke.
                         Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MapEditorMessages.TileViewer, (int)MapEditor.MapTileSetWindowMessages.CollisionDrawingStart, new Rectangle(mMouseTileX, mMouseTileY, offsetX, offsetY));
-                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MapEditorMessages.TileViewer, mouse.LButtonJustPressed ? 3 : 4, new Rectangle(mMouseTileX, mMouseTileY, offsetX, offsetY));
+                        Manager.SendMessage(this, null, MessageType.User, (int)MapEditor.MapEditorMessages.TileViewer, (int)(mouse.LButtonJustPressed ? MapEditor.MapTileSetWindowMessages.SetCollision : MapEditor.MapTileSetWindowMessages.UnsetCollision), new Rectangle(mMouseTileX, mMouseTileY, offsetX, offsetY));
 
                         mPinTileX = mMouseTileX;
                         mPinTileY = mMouseTileY;

@@ -179,7 +179,7 @@ namespace Jalromex.UI
                     // handled.
                     Size result = new Size(int.Parse(mWidthEntryWidget.Text), int.Parse(mHeightEntryWidget.Text));
                     // Yes! Send it to the calling window aka our parent
-                    Manager.SendMessage(this, null, MessageType.User, 7, mData.LayerIndex, result);
+                    Manager.SendMessage(this, null, MessageType.User, (int)Editors.MapEditor.MapEditorMessages.TileSizeEdit, mData.LayerIndex, result);
 
                     // Close this dialog
                     Manager.RemoveWindow(this);
