@@ -68,7 +68,7 @@ namespace Jalromex.Editors
 		int mPaintGridX;
 		int mPaintGridY;
 		GridLayer mDrawLayer;
-		Rectangle mCopyRect2;
+		Rectangle mCopyRect;
 		GraphicBox mDragBox;
 		Level mLevel;
 		int mCurrentLayer;
@@ -197,7 +197,7 @@ namespace Jalromex.Editors
 			mTooltipBox = null;
 
 			mDrawLayer = new GridLayer(null);
-			mCopyRect2 = new Rectangle(-1, -1, 0, 0);
+			mCopyRect = new Rectangle(-1, -1, 0, 0);
 			mDragBox = null;
 			mLevel = null;
 			mCurrentLayer = 0;
@@ -877,8 +877,7 @@ namespace Jalromex.Editors
 
 			if ((mMouse.RButtonJustPressed) && mousePosValid)
 			{
-				Entity brushEntity = mLevel.Grid.Layer(mCurrentLayer).GetFirstEntity(MouseWorldX, MouseWorldY);
-				mBrushEntity = brushEntity;
+				mBrushEntity = mLevel.Grid.Layer(mCurrentLayer).GetFirstEntity(MouseWorldX, MouseWorldY);
 			}
 		}
 
@@ -958,23 +957,23 @@ namespace Jalromex.Editors
 					{
 						if (gridX >= mPaintGridX)
 						{
-							mCopyRect2.X = mPaintGridX;
-							mCopyRect2.Width = (gridX - mPaintGridX) + 1;
+							mCopyRect.X = mPaintGridX;
+							mCopyRect.Width = (gridX - mPaintGridX) + 1;
 						}
 						else
 						{
-							mCopyRect2.X = gridX;
-							mCopyRect2.Width = (mPaintGridX - gridX) + 1;
+							mCopyRect.X = gridX;
+							mCopyRect.Width = (mPaintGridX - gridX) + 1;
 						}
 						if (gridY >= mPaintGridY)
 						{
-							mCopyRect2.Y = mPaintGridY;
-							mCopyRect2.Height = (gridY - mPaintGridY) + 1;
+							mCopyRect.Y = mPaintGridY;
+							mCopyRect.Height = (gridY - mPaintGridY) + 1;
 						}
 						else
 						{
-							mCopyRect2.Y = gridY;
-							mCopyRect2.Height = (mPaintGridY - gridY) + 1;
+							mCopyRect.Y = gridY;
+							mCopyRect.Height = (mPaintGridY - gridY) + 1;
 						}
 					}
 				}
@@ -1033,30 +1032,30 @@ namespace Jalromex.Editors
 			{
 				// X = -1 means no copy selection is pending. It is reset after the brush is
 				// filled, so a release without a new selection leaves the brush as it was.
-				if (mCopyRect2.X > -1)
+				if (mCopyRect.X > -1)
 				{
-					if (mCopyRect2.Width < 1)
+					if (mCopyRect.Width < 1)
 					{
-						mCopyRect2.X -= mCopyRect2.Width;
-						mCopyRect2.Width = -(mCopyRect2.Width);
+						mCopyRect.X -= mCopyRect.Width;
+						mCopyRect.Width = -(mCopyRect.Width);
 					}
-					if (mCopyRect2.Height < 1)
+					if (mCopyRect.Height < 1)
 					{
-						mCopyRect2.Y -= mCopyRect2.Height;
-						mCopyRect2.Height = -(mCopyRect2.Height);
+						mCopyRect.Y -= mCopyRect.Height;
+						mCopyRect.Height = -(mCopyRect.Height);
 					}
 					// The brush is resized to the selection, then filled with copies of the layer
 					// tiles in it.
-					mDrawLayer.SetSize(mCopyRect2.Width, mCopyRect2.Height);
-					for (int x = 0; x < mCopyRect2.Width; x++)
+					mDrawLayer.SetSize(mCopyRect.Width, mCopyRect.Height);
+					for (int x = 0; x < mCopyRect.Width; x++)
 					{
-						for (int y = 0; y < mCopyRect2.Height; y++)
+						for (int y = 0; y < mCopyRect.Height; y++)
 						{
-							mDrawLayer.GetTile(x, y).Set(mLevel.Grid.Layer(mCurrentLayer).GetTile(mCopyRect2.X + x, mCopyRect2.Y + y));
+							mDrawLayer.GetTile(x, y).Set(mLevel.Grid.Layer(mCurrentLayer).GetTile(mCopyRect.X + x, mCopyRect.Y + y));
 						}
 					}
-					mCopyRect2.X = -1;
-					mCopyRect2.Y = -1;
+					mCopyRect.X = -1;
+					mCopyRect.Y = -1;
 				}
 			}
 		}
@@ -1218,10 +1217,9 @@ namespace Jalromex.Editors
 					}
 					break;
 				case ButtonID.EditTileset:
-					// The tile set window's collision mode (message 2) sets and clears tile set
-					// edges.
+					// The tile set window's collision mode sets and clears tile set edges.
 					mTileDisplay.Show();
-					mTileDisplay.ReceiveMessage(null, MessageType.User, 2, 0, null);
+					mTileDisplay.ReceiveMessage(null, MessageType.User, (int)MapEditorTileSetWindow.TileSetWindowMessages.CollisionOn, 0, null);
 					break;
 				case ButtonID.EditSprites:
 					{
@@ -1358,10 +1356,10 @@ namespace Jalromex.Editors
 
 								if (mMouse.RButtonHeld)
 								{
-									screenX = viewPane.X + origin.X + (int)(mCopyRect2.X * mLevel.Grid.Layer(mCurrentLayer).TileSet.TileWidth * mCamera.Zoom);
-									screenY = viewPane.Y + origin.Y + (int)(mCopyRect2.Y * mLevel.Grid.Layer(mCurrentLayer).TileSet.TileHeight * mCamera.Zoom);
+									screenX = viewPane.X + origin.X + (int)(mCopyRect.X * mLevel.Grid.Layer(mCurrentLayer).TileSet.TileWidth * mCamera.Zoom);
+									screenY = viewPane.Y + origin.Y + (int)(mCopyRect.Y * mLevel.Grid.Layer(mCurrentLayer).TileSet.TileHeight * mCamera.Zoom);
 
-									VectorRenderer.DrawRectNow(new Rectangle(screenX, screenY, (int)(mCopyRect2.Width * mLevel.Grid.Layer(mCurrentLayer).TileSet.TileWidth * mCamera.Zoom), (int)(mCopyRect2.Height * mLevel.Grid.Layer(mCurrentLayer).TileSet.TileHeight * mCamera.Zoom)), Color.FromArgb(255, 255, 255, 255));
+									VectorRenderer.DrawRectNow(new Rectangle(screenX, screenY, (int)(mCopyRect.Width * mLevel.Grid.Layer(mCurrentLayer).TileSet.TileWidth * mCamera.Zoom), (int)(mCopyRect.Height * mLevel.Grid.Layer(mCurrentLayer).TileSet.TileHeight * mCamera.Zoom)), Color.FromArgb(255, 255, 255, 255));
 								}
 								else
 								{
@@ -1414,8 +1412,7 @@ namespace Jalromex.Editors
 						switch ((MapEditorMessages)data1)
 						{
 							case MapEditorMessages.ButtonDepressed:
-								ButtonID id = (ButtonID)data2;
-								OnButtonDepressed(id);
+								OnButtonDepressed((ButtonID)data2);
 								break;
 							case MapEditorMessages.DrawOntoMap:
 								DrawOntoMap();
@@ -1455,8 +1452,7 @@ namespace Jalromex.Editors
 								HandleLayerSizeEditMessage(data2, dataObject);
 								break;
 							case MapEditorMessages.SpriteViewer:
-								Entity e = (Entity)dataObject;
-								mBrushEntity = e;
+								mBrushEntity = (Entity)dataObject;
 								break;
 							case MapEditorMessages.TileSizeEdit:
 								HandleTileSizeEditMessage(data2, dataObject);
@@ -1685,7 +1681,7 @@ namespace Jalromex.Editors
 			// The tab strip is split between the layers plus the "All" tab, then clamped to
 			// 16..100 pixels. For example, with an 800-wide window, a border of 3 and 4 layers,
 			// (800 - 6) / 5 = 158, which is clamped to 100.
-			int tabWidth = (int)((mLayerTabWindow.Width - 2 * mUI.BaseWindowImage.Border) / (numLayers + 1));
+			int tabWidth = (mLayerTabWindow.Width - 2 * mUI.BaseWindowImage.Border) / (numLayers + 1);
 			if (tabWidth < 16) tabWidth = 16;
 			if (tabWidth > 100) tabWidth = 100;
 
@@ -1706,14 +1702,14 @@ namespace Jalromex.Editors
 					MapEditorTabPane tabPane = new MapEditorTabPane(mUI, new Rectangle(2, mUI.Font.LineHeight * 2 + 6, mLayerTabWindow.Width - 4, mLayerTabWindow.Height - 32), tabInitData, mLevel, mCamera, i, this);
 					mLayerTabWindow.AddTab(tabPane);
 				}
-				TabPaneInitData tabInitData2 = new TabPaneInitData();
-				tabInitData2.Name = "LayerTabPaneAll";
-				tabInitData2.TabWidth = tabWidth;
-				tabInitData2.Title = "All";
-				tabInitData2.Tooltip = "Show all layers";
+				TabPaneInitData allTabInitData = new TabPaneInitData();
+				allTabInitData.Name = "LayerTabPaneAll";
+				allTabInitData.TabWidth = tabWidth;
+				allTabInitData.Title = "All";
+				allTabInitData.Tooltip = "Show all layers";
 
-				MapEditorTabPane tabPane2 = new MapEditorTabPane(mUI, new Rectangle(2, mUI.Font.LineHeight * 2 + 6, mLayerTabWindow.Width - 4, mLayerTabWindow.Height - 32), tabInitData2, mLevel, mCamera, -1, this);
-				mLayerTabWindow.InsertTab(tabPane2, 0, true);
+				MapEditorTabPane allTabPane = new MapEditorTabPane(mUI, new Rectangle(2, mUI.Font.LineHeight * 2 + 6, mLayerTabWindow.Width - 4, mLayerTabWindow.Height - 32), allTabInitData, mLevel, mCamera, -1, this);
+				mLayerTabWindow.InsertTab(allTabPane, 0, true);
 			}
 		}
 

@@ -28,8 +28,8 @@ namespace Jalromex.Editors
         }
 
         /// <summary>
-        /// Right click selects an entity and sends it to the window manager as user message 6 along
-        /// with the entity.
+        /// Right click selects an entity and sends it to the window manager as the SpriteViewer user
+        /// message along with the entity.
         /// </summary>
         public override bool HandleInput(KeyboardStateRecorder keys, MouseStateRecorder mouse)
         {

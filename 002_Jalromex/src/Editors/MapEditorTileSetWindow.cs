@@ -30,7 +30,7 @@ namespace Jalromex.Editors
     /// </summary>
     public class MapEditorTileSetWindow : Window
     {
-        private enum TileSetWindowMessages
+        internal enum TileSetWindowMessages
         {
             ZoomIn,
             ZoomOut,
@@ -89,9 +89,9 @@ namespace Jalromex.Editors
                 id.Tooltip = "Toggle Collision Mode";
 
                 int h = 10;
-                Button bwOut = new Button(manager, new Rectangle(x, manager.BaseWindowImage.Border, h, h), id);
+                Button bwCollision = new Button(manager, new Rectangle(x, manager.BaseWindowImage.Border, h, h), id);
 
-                AddWidget(bwOut);
+                AddWidget(bwCollision);
 
                 x += 14;
             }
