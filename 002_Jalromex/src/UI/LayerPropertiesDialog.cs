@@ -52,21 +52,21 @@ namespace Jalromex.UI
             CreatePropertyInput(ui, ref mWidthNameWidget, ref mWidthEntryWidget, 10, rect.Size.Width - 70, 30, "Width", mData.CurrentWidth.ToString());
             CreatePropertyInput(ui, ref mHeightNameWidget, ref mHeightEntryWidget, 10, rect.Size.Width - 70, 30 + mTextBarHeight + 10, "Height", mData.CurrentHeight.ToString());
 
-            ButtonInitData id4 = new ButtonInitData();
+            ButtonInitData buttonData = new ButtonInitData();
             // OK sends Close, which this window handles itself in ReceiveMessage to apply the
             // values.
-            id4.OnReleasedMessage = MessageType.Close;
-            id4.Name = mData.Name + "Ok";
-            id4.Parent = this;
-            id4.Sticky = false;
-            id4.Text = true;
-            id4.TextResource = "OK";
-            id4.Tooltip = "Apply the property changes";
+            buttonData.OnReleasedMessage = MessageType.Close;
+            buttonData.Name = mData.Name + "Ok";
+            buttonData.Parent = this;
+            buttonData.Sticky = false;
+            buttonData.Text = true;
+            buttonData.TextResource = "OK";
+            buttonData.Tooltip = "Apply the property changes";
 
             int buttonWidth = 60;
             int buttonHeight = mTextBarHeight + 8;
 
-            Button b = new Button(ui, new Rectangle((rect.Size.Width / 2) - (buttonWidth / 2), rect.Size.Height - buttonHeight - 5, buttonWidth, buttonHeight), id4);
+            Button b = new Button(ui, new Rectangle((rect.Size.Width / 2) - (buttonWidth / 2), rect.Size.Height - buttonHeight - 5, buttonWidth, buttonHeight), buttonData);
 
             AddWidget(b);
         }
@@ -77,26 +77,26 @@ namespace Jalromex.UI
             string nameString = string.Format("{0} (was {1})", widgetGroupName, initialValue);
 
             #region Name String
-            TextWidgetInitData twid1 = new TextWidgetInitData();
-            twid1.Name = mData.Name + widgetGroupName + "Name";
-            twid1.Parent = this;
-            twid1.Tooltip = nameString;
+            TextWidgetInitData widgetData = new TextWidgetInitData();
+            widgetData.Name = mData.Name + widgetGroupName + "Name";
+            widgetData.Parent = this;
+            widgetData.Tooltip = nameString;
 
             Rectangle rect = new Rectangle(x1, y, 60, mTextBarHeight + 2);
-            nameWidget = new TextWidget(ui, rect, twid1);
+            nameWidget = new TextWidget(ui, rect, widgetData);
             nameWidget.AddString(nameString);
 
             AddWidget(nameWidget);
             #endregion
             #region TextEntry
-            WidgetInitData id2 = new WidgetInitData();
-            id2.Name = mData.Name + widgetGroupName + "TextEntry";
-            id2.Tooltip = string.Format("Enter the new value for {0}", widgetGroupName);
-            id2.Parent = this;
+            WidgetInitData textEntryData = new WidgetInitData();
+            textEntryData.Name = mData.Name + widgetGroupName + "TextEntry";
+            textEntryData.Tooltip = string.Format("Enter the new value for {0}", widgetGroupName);
+            textEntryData.Parent = this;
 
             rect = new Rectangle(x2, y, 60, mTextBarHeight + 2);
 
-            entryWidget = new TextEntryWidget(ui, rect, id2, false, true, false);
+            entryWidget = new TextEntryWidget(ui, rect, textEntryData, false, true, false);
             entryWidget.Text = initialValue;
             
             AddWidget(entryWidget);

@@ -156,9 +156,9 @@ namespace Jalromex.UI
 
         public bool ContainsWindow(string name)
         {
-            foreach (Window i in mWindows)
+            foreach (Window window in mWindows)
             {
-                if (i.Name == name)
+                if (window.Name == name)
                 {
                     return true;
                 }
@@ -206,16 +206,14 @@ namespace Jalromex.UI
 
         private void Tidy()
         {
-            foreach (Window a in mWindowRemovals)
+            foreach (Window window in mWindowRemovals)
             {
-                Window window = a;
                 mWindows.Remove(window);
             }
             mWindowRemovals.Clear();
 
-            foreach (Window a in mWindowAdds)
+            foreach (Window window in mWindowAdds)
             {
-                Window window = a;
                 mWindows.Add(window);
             }
             mWindowAdds.Clear();
@@ -310,14 +308,14 @@ namespace Jalromex.UI
 
         public void Draw(Point location, Color color)
         {
-            foreach (Window i in mWindows)
+            foreach (Window window in mWindows)
             {
-                if (i.Alpha > 0)
+                if (window.Alpha > 0)
                 {
                     // The window's alpha replaces the tint's alpha, and fully transparent windows
                     // are skipped.
-                    Color c = Color.FromArgb(i.Alpha, color);
-                    i.Draw(location, c);
+                    Color c = Color.FromArgb(window.Alpha, color);
+                    window.Draw(location, c);
                 }
             }
         }

@@ -129,14 +129,12 @@ namespace Jalromex.UI
             base.Draw(location, color);
 
             Rectangle Rect;
-            Color Colour;
 
             if (Manager.BaseWindowImage != null)
             {
                 Rect = LocalRect;
                 Rect.X += location.X;
                 Rect.Y += location.Y;
-                Colour = color;
                 Manager.BaseWindowImage.DrawInside(Rect, color);
             }
 
