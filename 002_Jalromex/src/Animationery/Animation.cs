@@ -175,7 +175,7 @@ namespace Jalromex.Animationery
 
 		public bool IsFinished()
 			{
-			return (this.mPlaybackType == PlaybackType.Stopped)?true:false;
+			return this.mPlaybackType == PlaybackType.Stopped;
 			} // end of IsFinished() method
 
 		// Set the stop state of the animationery
@@ -202,8 +202,7 @@ namespace Jalromex.Animationery
 
 		public int CurrentFrame
 			{
-			// The cast is redundant, because mCurrentFrame is already an int.
-			get { return (int) mCurrentFrame; }
+			get { return mCurrentFrame; }
 			set {
 				// Check the new frame is valid
 				mCurrentFrame = value;

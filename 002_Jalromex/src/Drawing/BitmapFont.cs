@@ -423,7 +423,7 @@ namespace Jalromex.Drawing
                             // The shadow is offset by one unit scaled by zoom; Y truncates zoom to
                             // an int, so with zoom 1.5 it shifts 1.5 in X but 1 in Y.
                             rect.X = (int)(xPos + jx * zoom + (zoom));
-                            rect.Y = y + (int)(jy * zoom) + (int)zoom * 1;
+                            rect.Y = y + (int)(jy * zoom) + (int)zoom;
                             rect.Width = (int)(ch.mWidth * zoom);
                             rect.Height = (int)(ch.mHeight * zoom);
 

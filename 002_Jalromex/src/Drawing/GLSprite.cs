@@ -37,8 +37,8 @@ namespace Jalromex.Drawing
 
             // Size of one pixel in texture coordinates, used to turn pixel rectangles into UV
             // values.
-            mPixelWidth  = 1.0f / (float)textureWidth;
-            mPixelHeight = 1.0f / (float)textureHeight;
+            mPixelWidth  = 1.0f / textureWidth;
+            mPixelHeight = 1.0f / textureHeight;
         }
 
         /// <summary>
@@ -93,10 +93,10 @@ namespace Jalromex.Drawing
         public void DrawPrepare( Rectangle SourceRect, bool flipX, bool flipY, int rotate90 )
         {
             // Set pixels
-            left   = mPixelWidth  * (float)SourceRect.Left;
-            top    = mPixelHeight * (float)SourceRect.Top;
-            right  = mPixelWidth  * (float)SourceRect.Right;
-            bottom = mPixelHeight * (float)SourceRect.Bottom;
+            left   = mPixelWidth  * SourceRect.Left;
+            top    = mPixelHeight * SourceRect.Top;
+            right  = mPixelWidth  * SourceRect.Right;
+            bottom = mPixelHeight * SourceRect.Bottom;
 
             // Assume 0 flip & 0 rotation
             corners[0].X = left;  corners[0].Y = top;
@@ -158,7 +158,7 @@ namespace Jalromex.Drawing
         /// </summary>
         public void DrawQuad( Rectangle DestRect )
         {
-            int destZ = (int)0;
+            int destZ = 0;
 
             Gl.glTexCoord2f( corners[0].X, corners[0].Y ); 
             Gl.glVertex3i( DestRect.Left,  DestRect.Top,    destZ );

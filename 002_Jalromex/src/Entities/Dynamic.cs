@@ -378,8 +378,8 @@ namespace Jalromex.Entities
 					yRatio = Math.Abs(Distance.X / Distance.Y);
 				}
 			}
-			float stepX = (float)Math.Sign(Distance.X);
-			float stepY = (float)Math.Sign(Distance.Y);
+			float stepX = Math.Sign(Distance.X);
+			float stepY = Math.Sign(Distance.Y);
 			if (xMajor) stepY *= yRatio; else stepX *= yRatio;
 
 			float fix;
@@ -725,20 +725,20 @@ namespace Jalromex.Entities
 				Rectangle SpriteRect = new Rectangle(0, 0, mSpriteWidth, mSpriteHeight);
 
 				Rectangle Box = this.Box();
-				(Box.X) = screenX + (int)((Box.X - X) * zoom);
-				(Box.Y) = screenY + (int)((Box.Y - Y) * zoom);
-				(Box.Width) = (int)(Box.Width * zoom);
-				(Box.Height) = (int)(Box.Height * zoom);
+				Box.X = screenX + (int)((Box.X - X) * zoom);
+				Box.Y = screenY + (int)((Box.Y - Y) * zoom);
+				Box.Width = (int)(Box.Width * zoom);
+				Box.Height = (int)(Box.Height * zoom);
 				
 				Screen.Blit(mSurface, Box, SpriteRect);
 			}
 			else
 			{
 				Rectangle Box = this.Box();
-				(Box.X) = screenX + (int)((Box.X - X) * zoom);
-				(Box.Y) = screenY + (int)((Box.Y - Y) * zoom);
-				(Box.Width) = (int)(Box.Width * zoom);
-				(Box.Height) = (int)(Box.Height * zoom);
+				Box.X = screenX + (int)((Box.X - X) * zoom);
+				Box.Y = screenY + (int)((Box.Y - Y) * zoom);
+				Box.Width = (int)(Box.Width * zoom);
+				Box.Height = (int)(Box.Height * zoom);
 
 				Jalromex.Debugging.VectorRenderer.DrawRect(Box, Color.Azure);
 			}

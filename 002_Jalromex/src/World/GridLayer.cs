@@ -968,7 +968,7 @@ namespace Jalromex.World
             Rectangle sourceRect = tileSet.GetTileSourceRect( tileNumber );
             // setup the destination rectangle on-screen
             //...allow zooming
-            RectangleF destinationRect = new RectangleF( (float)screenPixX, (float)screenPixY,
+            RectangleF destinationRect = new RectangleF( screenPixX, screenPixY,
                                                        tileSet.TileWidth * zoom, tileSet.TileHeight * zoom );
 
             // Was going to move the LevelTile's rotation variable to TileSet, but we might want to rotate a single
@@ -1038,7 +1038,7 @@ namespace Jalromex.World
         {
             // setup the destination rectangle on-screen
             //...allow zooming
-            RectangleF destinationRect = new RectangleF( (float)screenPixX, (float)screenPixY,
+            RectangleF destinationRect = new RectangleF( screenPixX, screenPixY,
                                                        tileSet.TileWidth * zoom, tileSet.TileHeight * zoom );
             Point center = new Point( (int)(destinationRect.Left + destinationRect.Width/2.0f), (int)(destinationRect.Top + destinationRect.Height/2.0f) );
 
@@ -1347,7 +1347,7 @@ namespace Jalromex.World
             for( int y = 0; y < Height; y++ )
             {
                 // Get draw y
-                screenY = (int)y * sizeY + worldOriginInScreenSpace.Y;
+                screenY = y * sizeY + worldOriginInScreenSpace.Y;
                 // Get next row if we're not visible
                 if( screenY + sizeY < screenRect.Top )
                     continue;
@@ -1408,7 +1408,7 @@ namespace Jalromex.World
             for( int y = 0; y < Height; y++ )
             {
                 // Get draw y
-                screenY = (int)y * sizeY + worldOriginInScreenSpace.Y;
+                screenY = y * sizeY + worldOriginInScreenSpace.Y;
                 // Get next row if we're not visible
                 if( screenY + sizeY < screenRect.Top )
                     continue;
@@ -1536,7 +1536,7 @@ namespace Jalromex.World
                 if( clip )
                 {
                     // Get draw y
-                    screenY = (int)y * sizeY + worldOriginInScreenSpace.Y;
+                    screenY = y * sizeY + worldOriginInScreenSpace.Y;
                     // Get next row if we're not visible
                     if( screenY + sizeY < screenRect.Top )
                         continue;

@@ -140,7 +140,7 @@ namespace Jalromex.World
 			list	= xd.GetElementsByTagName("tiledata");
 			foreach (XmlElement tiledata in list)
 			{
-				item				= (XmlElement) tiledata;
+				item				= tiledata;
 				temp				= item.GetAttribute("index");
 				tileindex			= int.Parse(temp);
 				mDefaultTileData[tileindex].mFlipX		= false;

@@ -48,12 +48,12 @@ namespace Jalromex.World
 		/// </summary>
 		private void Load(XmlElement item)
 		{
-			ID					= int.Parse((string) item.GetAttribute("ID"));
+			ID					= int.Parse(item.GetAttribute("ID"));
 			mArea				= new Rectangle(
-				int.Parse((string) item.GetAttribute("rx")),
-				int.Parse((string) item.GetAttribute("ry")),
-				int.Parse((string) item.GetAttribute("rw")),
-				int.Parse((string) item.GetAttribute("rh"))
+				int.Parse(item.GetAttribute("rx")),
+				int.Parse(item.GetAttribute("ry")),
+				int.Parse(item.GetAttribute("rw")),
+				int.Parse(item.GetAttribute("rh"))
 				);
 			Actions.Clear();
 			XmlNodeList children	= item.ChildNodes;
@@ -63,8 +63,8 @@ namespace Jalromex.World
 				// The stored integer is cast without checking it, so an unknown value becomes an
 				// unnamed enum member.
 				action.Type			= (TriggerActionType)
-					int.Parse((string) child.GetAttribute("type"));
-				action.TargetID		= int.Parse((string) child.GetAttribute("target"));
+					int.Parse(child.GetAttribute("type"));
+				action.TargetID		= int.Parse(child.GetAttribute("target"));
 				Actions.Add(action);
 			} // end of for each
 		} // end of Load() method
