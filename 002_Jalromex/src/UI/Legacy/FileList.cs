@@ -313,10 +313,10 @@ namespace Jalromex.UI.Legacy
             string shortString = toShorten;
 
             int currentStringPixelWidth = mFont.GetStringWidth(shortString);
-            int stringLength = 0;
-            int charactersRemovedLength = toShorten.Length;
+            int shortStringPixelWidth = 0;
+            int length = toShorten.Length;
             int counter = 0;
-            int wordEnd = charactersRemovedLength / 2;
+            int wordEnd = length / 2;
             int wordStart = wordEnd + 1;
 
             do
@@ -329,15 +329,15 @@ namespace Jalromex.UI.Legacy
 
                 // Stops before Substring would go out of range; the last string that was built is
                 // returned.
-                if (wordEnd < 0 || wordStart >= charactersRemovedLength)
+                if (wordEnd < 0 || wordStart >= length)
                 {
                     break;
                 }
 
                 shortString = toShorten.Substring(0, wordEnd) + "..." + toShorten.Substring(wordStart);
-                stringLength = mFont.GetStringWidth(shortString);
+                shortStringPixelWidth = mFont.GetStringWidth(shortString);
             }
-            while (stringLength > desiredPixelWidth);
+            while (shortStringPixelWidth > desiredPixelWidth);
 
             return shortString;
         }
