@@ -161,8 +161,8 @@ namespace Jalromex.Editors
                 offsetX = (int)(x - (mMouseTileX * (TileSet.TileWidth * mZoom)));
                 offsetY = (int)(y - (mMouseTileY * (TileSet.TileHeight * mZoom)));
 
-                offsetX = (int)((float)offsetX / mZoom);
-                offsetY = (int)((float)offsetY / mZoom);
+                offsetX = (int)(offsetX / mZoom);
+                offsetY = (int)(offsetY / mZoom);
 
                 // The tile is clamped to the tileset, but the offset is not, so a mouse outside
                 // the tileset can pair an edge tile with an offset beyond it.
@@ -364,28 +364,28 @@ namespace Jalromex.Editors
                                     Gl.glColor4f(0, 0, 0, 0);
                                     Gl.glVertex2i(drawRect.X + x + tileWidth / 2, drawRect.Y + y + tileHeight / 2); //center
                                     
-                                    if ((data & LevelTile.SolidEdges.Top) != 0) Gl.glColor4f(1, 0, 0, .7f); ;
+                                    if ((data & LevelTile.SolidEdges.Top) != 0) Gl.glColor4f(1, 0, 0, .7f);
                                     Gl.glVertex2i(drawRect.X + x, drawRect.Y + y); //top left
                                     Gl.glVertex2i(drawRect.X + x + tileWidth, drawRect.Y + y); //top right
 
                                     Gl.glColor4f(0, 0, 0, 0);
                                     Gl.glVertex2i(drawRect.X + x + tileWidth / 2, drawRect.Y + y + tileHeight / 2); //center
 
-                                    if ((data & LevelTile.SolidEdges.Right) != 0) Gl.glColor4f(1, 0, 0, .7f); ;
+                                    if ((data & LevelTile.SolidEdges.Right) != 0) Gl.glColor4f(1, 0, 0, .7f);
                                     Gl.glVertex2i(drawRect.X + x + tileWidth, drawRect.Y + y); //top right
                                     Gl.glVertex2i(drawRect.X + x + tileWidth, drawRect.Y + y + tileHeight); //bottom right
 
                                     Gl.glColor4f(0, 0, 0, 0);
                                     Gl.glVertex2i(drawRect.X + x + tileWidth / 2, drawRect.Y + y + tileHeight / 2); //center
 
-                                    if ((data & LevelTile.SolidEdges.Bottom) != 0) Gl.glColor4f(1, 0, 0, .7f); ;
+                                    if ((data & LevelTile.SolidEdges.Bottom) != 0) Gl.glColor4f(1, 0, 0, .7f);
                                     Gl.glVertex2i(drawRect.X + x + tileWidth, drawRect.Y + y + tileHeight); //bottom right
                                     Gl.glVertex2i(drawRect.X + x, drawRect.Y + y + tileHeight); //bottom left
 
                                     Gl.glColor4f(0, 0, 0, 0);
                                     Gl.glVertex2i(drawRect.X + x + tileWidth / 2, drawRect.Y + y + tileHeight / 2); //center
 
-                                    if ((data & LevelTile.SolidEdges.Left) != 0) Gl.glColor4f(1, 0, 0, .7f); ;
+                                    if ((data & LevelTile.SolidEdges.Left) != 0) Gl.glColor4f(1, 0, 0, .7f);
                                     Gl.glVertex2i(drawRect.X + x, drawRect.Y + y + tileHeight); //bottom left
                                     Gl.glVertex2i(drawRect.X + x, drawRect.Y + y); //top left
                                 }
