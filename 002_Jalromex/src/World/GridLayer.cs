@@ -22,7 +22,7 @@ namespace Jalromex.World
             public bool SupportVertexBufferObjects;   // 1.5
             public bool Generated;
             public int ListID;
-            public int ListID2;
+            public int SolidsListID;
             public int[] VBOIDs;
         }
         private Level mLevel;
@@ -41,7 +41,7 @@ namespace Jalromex.World
             mLevel = level;
             mDisplayList.Generated = false;
             mDisplayList.ListID = -1;
-            mDisplayList.ListID2 = -1;
+            mDisplayList.SolidsListID = -1;
             mDisplayList.SupportVertexBufferObjects = false;
             mDisplayList.SupportVertexArrays = false;
             mDisplayList.SupportDisplayLists = true;
@@ -1326,7 +1326,7 @@ namespace Jalromex.World
                 Gl.glPushMatrix();
                 Gl.glTranslatef( worldOriginInScreenSpace.X, worldOriginInScreenSpace.Y, 0 );      // Draw at this pos
                 Gl.glScalef( zoom, zoom, 1 );
-                Gl.glCallList( mDisplayList.ListID2 );
+                Gl.glCallList( mDisplayList.SolidsListID );
                 Gl.glPopMatrix();
         }
 
@@ -1484,11 +1484,11 @@ namespace Jalromex.World
                 Gl.glEndList();
 
                 // Create display list
-                if( mDisplayList.ListID2 != -1 )
-                    Gl.glDeleteLists( mDisplayList.ListID2, 1 );
-                mDisplayList.ListID2 = Gl.glGenLists( 1 );
+                if( mDisplayList.SolidsListID != -1 )
+                    Gl.glDeleteLists( mDisplayList.SolidsListID, 1 );
+                mDisplayList.SolidsListID = Gl.glGenLists( 1 );
                 // Compile layer drawing
-                Gl.glNewList( mDisplayList.ListID2, Gl.GL_COMPILE );
+                Gl.glNewList( mDisplayList.SolidsListID, Gl.GL_COMPILE );
                 Gl.glBindTexture( Gl.GL_TEXTURE_2D, 0 );
                 Gl.glBegin( Gl.GL_TRIANGLES );
                 // This colour is set before the overlay tiles are drawn, but each overlay tile
