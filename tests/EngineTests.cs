@@ -18,7 +18,7 @@ namespace Tests
 {
     public class EngineTests
     {
-        static readonly string ExampleFolder = Path.Combine(Harness.Root, "002_Jalromex", "example");
+        static readonly string ExampleFolder = Path.Combine(Harness.Root, "Jalromex", "example");
 
         // A new layer with the example's tile sheet cut into 16-pixel tiles.
         static GridLayer FirstLayer(Level level)

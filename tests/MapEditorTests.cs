@@ -15,7 +15,7 @@ namespace Tests
     /// </summary>
     public class MapEditorTests
     {
-        static readonly string ExampleFolder = Path.Combine(Harness.Root, "002_Jalromex", "example");
+        static readonly string ExampleFolder = Path.Combine(Harness.Root, "Jalromex", "example");
 
         static MapEditor Editor { get { return Jalromex.Example.Program.mEditor; } }
         static GridLayer Layer(int index) { return Editor.Level.Grid.Layer(index); }
