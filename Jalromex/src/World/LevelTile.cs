@@ -140,8 +140,7 @@ namespace Jalromex.World
                     mSolid = SolidEdges.None;
                 else
                 {
-                    SolidEdges edges = (SolidEdges)int.Parse(tileValues[3]);
-                    mSolid = edges;
+                    mSolid = (SolidEdges)int.Parse(tileValues[3]);
                 }
             }
             else

@@ -224,14 +224,12 @@ namespace Jalromex.World
 
 		public string GetFilenameFromTexturename(bool withPath)
 		{
-			string allFiles		= this.mTextureName;
 			// Splits on the first '.', so the same early cut applies to paths that contain a dot.
-			string[] filenameBits = allFiles.Split('.');
+			string[] filenameBits = this.mTextureName.Split('.');
 			
 			if (withPath)
 			{
-				string filename		= filenameBits[0];
-				return filename;
+				return filenameBits[0];
 			}
 			char[] separatorchars = {'\\','/'};
 			string minusPath	= filenameBits[0].Substring(
